@@ -1,0 +1,4 @@
+namespace Elvavex.BlazorAdmin.Components.Admin
+{  public class FileManagerState{
+ public string? CurrentDir{get;set;}
+}}

@@ -1,0 +1,7 @@
+using Blazorise;
+
+namespace Elvavex.BlazorAdmin.Components.Modals;
+
+public partial class ModalProgress
+{
+}
