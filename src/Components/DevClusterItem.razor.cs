@@ -222,9 +222,9 @@ namespace Elvavex.BlazorAdmin.Components
             // The prompt uses DisplayName when set, falling back to Name.
             await modalService.ShowConfirmAsync("Delete site", $"Realy delete site '{(string.IsNullOrEmpty(Item.DisplayName) ? Item.Name : Item.DisplayName)}' ({Item.FullName})", result =>
             {
-                if (result == Web.ModalButtonType.Confirm)
+                if (result == Web.ModalButtonType.Yes)
                 {
-                    // The delete runs only after the user confirms; any other button does nothing.
+                    // The delete runs only after the user answers yes; any other button does nothing.
                     menuAsyncWithProgress("Delete site...", () => manager.Remove(Item, true));
                 }
 
@@ -240,10 +240,9 @@ namespace Elvavex.BlazorAdmin.Components
             {
                 if (b)
                 {
-                    // On confirm, Item's SiteName is set from the dialog's site and Item is passed
-                    // to Add, not newSite.
-                    Item.SiteName = site.FullName;
-                    menuAsyncWithProgress("Creating site...", () => manager.Add(Item));
+                    // On confirm, the site from the dialog gets its SiteName and is added.
+                    site.SiteName = site.FullName;
+                    menuAsyncWithProgress("Creating site...", () => manager.Add(site));
                 }
 
                 return Task.FromResult<bool>(true);

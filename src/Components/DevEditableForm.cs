@@ -4,7 +4,6 @@ using Blazorise.TreeView;
 using Elvavex.BlazorAdmin.Models;
 using Elvavex.BlazorAdmin.Services;
 using Elvavex.Contents;
-using Elvavex.Core.Languages;
 using Elvavex.Helpers;
 using Elvavex.Persistency;
 using Elvavex.Web;

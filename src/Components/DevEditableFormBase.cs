@@ -1,4 +1,3 @@
-using Elvavex.Core.Data;
 using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
 

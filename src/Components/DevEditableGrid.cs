@@ -153,7 +153,7 @@ namespace Elvavex.BlazorAdmin.Components
         {
             // The callback passes the edited item to Update with a null dictionary, only when the
             // flag is true. It returns true in every case.
-            await modalService.EditableAsync("Edit ...", null, new EditableContext(item), async (b, i) =>
+            await modalService.EditableAsync<TItem>("Edit ...", null, new EditableContext(item), async (b, i) =>
                 {
                     if (b && Update != null)
                         Update(i, null); 

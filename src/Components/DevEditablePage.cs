@@ -15,6 +15,7 @@ using Elvavex.Helpers;
 
 namespace Elvavex.BlazorAdmin.Components
 {
+    [Layout(typeof(Elvavex.BlazorAdmin.Shared.MainLayout))]
     public partial class DevEditablePage<T> : DevComponentBase<AppState> where T : IPersistable
     {
         [Inject] private IPersistableService<T> manager { get; set; } = null!;

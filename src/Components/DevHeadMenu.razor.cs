@@ -7,8 +7,6 @@ using Blazorise;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Elvavex.BlazorAdmin.Components;
-using Elvavex.BlazorAdmin.Components.Dialogs;
-using Elvavex.BlazorAdmin.CommonControls;
 using Elvavex.BlazorAdmin.State;
 using Elvavex.SysAdmin.Models;
 using Elvavex.BlazorAdmin.Models;

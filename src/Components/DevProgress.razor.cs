@@ -42,7 +42,7 @@ namespace Elvavex.BlazorAdmin.Components
             __builder.CloseComponent();
             __builder.AddMarkupContent(7, "\r\n\r\n");
             __builder.OpenComponent<global::Blazorise.Modal>(8);
-            __builder.AddComponentParameter(9, "IsOpen", "State.IsProgress");
+            __builder.AddComponentParameter(9, "Visible", State.IsProgress);
             __builder.AddAttribute(10, "ChildContent", (RenderFragment)((__builder2) =>
             {
                 __builder2.OpenElement(11, "div");

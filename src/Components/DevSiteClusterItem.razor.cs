@@ -221,8 +221,8 @@ namespace Elvavex.BlazorAdmin.Components
         {
             await modalService.ShowConfirmAsync("Delete site", $"Realy delete page '{Item.Name}'  ({Item.FullName}) in site {Site.FullName}", (result) =>
             {
-                // Only the Save button starts the delete; any other result just closes the dialog.
-                if (result == Elvavex.Web.ModalButtonType.Save)
+                // Only the Yes button starts the delete; any other result just closes the dialog.
+                if (result == Elvavex.Web.ModalButtonType.Yes)
                     menuAsyncWithProgress("Delete page...", () =>
                     {
                         manager.Remove(this.Item, true);

@@ -11,6 +11,7 @@ namespace Elvavex.BlazorAdmin.Pages
     /// Placeholder start page of the admin app.
     /// </summary>
     [Route("/adminapp")]
+    [Layout(typeof(Shared.MainLayout))]
     public class Home : ComponentBase
     {
         protected override void BuildRenderTree(RenderTreeBuilder builder)

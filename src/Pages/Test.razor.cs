@@ -11,6 +11,7 @@ namespace Elvavex.BlazorAdmin.Pages
     /// Manual test page for the modal input dialog.
     /// </summary>
     [Route("/adminapp/test")]
+    [Layout(typeof(Shared.MainLayout))]
     public class Test : ComponentBase
     {
         [Inject] IModalService modalService { get; set; } = null;

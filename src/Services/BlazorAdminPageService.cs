@@ -1,6 +1,5 @@
 using Elvavex.Web;
 using Elvavex.Web.Services;
-using Elvavex.Web.Services.AdminMenu;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -48,7 +47,7 @@ namespace Elvavex.BlazorAdmin.Services
         {
             return htmlHelper.RenderComponentAsync<Elvavex.BlazorAdmin.Components.Internal._UserAdminLayoutBody>(
                 RenderMode.ServerPrerendered,
-                 new { FrontRequestInfo = frontRequestInfoService.GetState() }
+                 new { FrontInfo = frontRequestInfoService.GetState() }
                 );
         }
 

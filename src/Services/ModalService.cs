@@ -4,12 +4,14 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
 using Elvavex.BlazorAdmin.Components.Modals;
+using Elvavex.BlazorAdmin.Models;
 using Elvavex.Web;
 using Elvavex.Web.Models;
 using Elvavex.Web.Services;
 using System.ComponentModel;
 using System.Linq.Expressions;
 using Elvavex.Helpers;
+using static Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers;
 
 namespace Elvavex.BlazorAdmin.Services
 {
@@ -310,7 +312,7 @@ namespace Elvavex.BlazorAdmin.Services
                 // initial Model of the input and the default passed to postAction if the user
                 // never changes it.
                 return initial = init != null ? await init(o) : initial;
-            }, (b) =>
+            }, (Func<RenderTreeBuilder, Func<object?>>)((b) =>
             {
                 b.OpenComponent<ModalInput<T>>(1);
                 b.AddAttribute(10, nameof(ModalInput<T>.Model), TypeCheck(initial));
@@ -321,7 +323,7 @@ namespace Elvavex.BlazorAdmin.Services
                 b.AddAttribute(13, nameof(ModalInput<T>.OnKeyPress), async (KeyboardEventArgs e) => await onInputKeyPress(e, opts));
                 b.CloseComponent();
                 return () => initial;
-            });
+            }));
         }
 
         /// <summary>
@@ -337,9 +339,9 @@ namespace Elvavex.BlazorAdmin.Services
                     break;
                 default:
                     if (e.Key == "Enter")
-                        await CloseAsync(opts.Buttons.FirstOrDefault(it => it.Key == "ok" || it.Key == "yes").Value.Type);
+                        await CloseAsync((ModalButtonType)opts.Buttons.FirstOrDefault(it => it.Key == "ok" || it.Key == "yes").Value.Type);
                     if (e.Key == "Esc")
-                        await CloseAsync(opts.Buttons.FirstOrDefault(it => it.Key == "cancel" || it.Key == "no").Value.Type);
+                        await CloseAsync((ModalButtonType)opts.Buttons.FirstOrDefault(it => it.Key == "cancel" || it.Key == "no").Value.Type);
                     break;
             }
         }
@@ -362,7 +364,7 @@ namespace Elvavex.BlazorAdmin.Services
                     if (control.OnClose != null)
                         await control.OnClose(result);
                     return true;
-                }, default, (b) =>
+                }, default, (Func<RenderTreeBuilder, Func<object?>>)((b) =>
             {
                 b.OpenComponent<ModalProgress>(1);
                 // The component reference arrives only after the first render, so ProgressControl
@@ -370,7 +372,7 @@ namespace Elvavex.BlazorAdmin.Services
                 b.AddComponentReferenceCapture(20, e => control.progress = (ModalProgress)e);
                 b.CloseComponent();
                 return () => null;
-            });
+            }));
             return control;
         }
 

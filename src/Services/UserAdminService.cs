@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Elvavex.Helpers;
-using Elvavex.Web.Models.SideBar;
 using System.Linq;
 using Blazorise;
 using Blazorise.Sidebar;

@@ -3,12 +3,17 @@ using System;
 using System.Runtime.Serialization;
 using Elvavex.BlazorAdmin.Models;
 using Elvavex.Web.Models;
+using Elvavex.Web.Models.Mvc;
 using System.Xml.Serialization;
 using System.Text.Json.Serialization;
 using Elvavex.Helpers;
 
 namespace Elvavex.BlazorAdmin.State;
 
+/// <summary>
+/// Holds the admin's current selection: the site, the page and the repository. AppStateReducer
+/// changes it in place.
+/// </summary>
 [Serializable]
 public class AppState
 {
@@ -17,6 +22,9 @@ public class AppState
         get;
         set;
     }
+    /// <summary>
+    /// Full name of the selected site, taken from Site.FullName in AppStateReducer.
+    /// </summary>
     public string CurrentSite
     {
         get;
@@ -31,6 +39,7 @@ public class AppState
     public string LoggedUserName { get; set; }
     public string LoggedUserFullName { get; set; }
     public DevHeadNavItems HeadNavItems { get; set; } = new DevHeadNavItems();
+    public ValueDictionary<string, string> GlobalOptions { get; set; } = null!;
 
     /// <summary>
     /// Only the name strings are persisted; the resolved object is excluded from every serializer.

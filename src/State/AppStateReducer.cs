@@ -1,7 +1,6 @@
 using Elvavex.BlazorAdmin.State.Actions;
 using Elvavex.Helpers;
 using Elvavex.Sites;
-using Elvavex.Sites.Persist;
 
 namespace Elvavex.BlazorAdmin.State
 {

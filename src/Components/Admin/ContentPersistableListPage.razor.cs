@@ -8,11 +8,8 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 
-using Elvavex.Ui;
 using Elvavex.Web.Components;
-using Elvavex.Services;
 using Elvavex.Contents;
-using Elvavex.Query.Provider;
 using Elvavex.Config;
 using Elvavex.Web.Services;
 using Elvavex.Web.Helpers;

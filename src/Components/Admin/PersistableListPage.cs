@@ -23,6 +23,10 @@ namespace Elvavex.BlazorAdmin.Components.Admin;
 
 public interface IPersistableListPage 
 {
+    RenderFragment LinkColumn<D>(Expression<Func<D,object>> property, string? title = null, Func<D,MarkupString>? value = null, ListSortDirection? initialSort = null, bool allowFilter = false);
+    RenderFragment Column<D>(Expression<Func<D, object>> property, string? title = null, RenderFragment<ColumnTemplateModel<D>>? content = null, ListSortDirection? initialSort = null);
+    Task DeleteItem<D>(D item);
+    RenderFragment EditableListFields();
 }
 
 public class PersistableListPage<T> : ComponentBase, IPersistableListPage where T : class, IPersistable, new() {

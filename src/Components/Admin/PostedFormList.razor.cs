@@ -7,7 +7,6 @@ using Elvavex.WebModules.Configs;
 using Elvavex.Web;
 using Elvavex.Contents;
 using Elvavex.Web.Services;
-using Elvavex.Query.Provider;
 using System.Linq.Expressions;
 
 namespace Elvavex.BlazorAdmin.Components.Admin;

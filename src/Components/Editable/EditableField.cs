@@ -1,5 +1,4 @@
 using Elvavex.Persistency;
-using Elvavex.Reflection;
 using Elvavex.Web.Models;
 using Elvavex.Web.Models.Admin;
 using Microsoft.AspNetCore.Components;

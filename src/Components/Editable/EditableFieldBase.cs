@@ -9,7 +9,6 @@ using Elvavex.Web.Models.Admin;
 using Elvavex.Web.Services;
 using Elvavex.Helpers;
 using Microsoft.AspNetCore.Components;
-using Elvavex.Services;
 using Elvavex.Web.Components;
 using Elvavex.Web.Services.Editable;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -13,6 +13,7 @@ namespace Elvavex.BlazorAdmin.Components.Editable;
 public class HtmlEditor : EditableContentComponentBase
 {
     protected RichTextEdit richTextEditRef { get; set; }
+    private bool editorInitialized = false;
 
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {

@@ -1,11 +1,10 @@
 using Blazorise;
-using Elvavex.BlazorAdmin.Components.GP.Routing;
-using Elvavex.Services;
 using Elvavex.Web;
 using Elvavex.Web.Components;
 using Elvavex.Web.Services;
 using Elvavex.Web.Services.Editable;
 using Microsoft.AspNetCore.Components;
+using Microsoft.JSInterop;
 using System;
 using System.IO;
 using System.Threading.Tasks;

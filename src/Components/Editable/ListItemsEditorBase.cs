@@ -1,5 +1,4 @@
 using Blazorise;
-using Elvavex.BlazorAdmin.Components.GP.Edit;
 using Microsoft.AspNetCore.Components;
 using System;
 using System.Collections.Generic;

@@ -1,13 +1,9 @@
-using Blazorise;
 using Microsoft.AspNetCore.Components;
 using Elvavex.Sites;
 using Elvavex.Helpers;
-using Elvavex.Web.Attributes;
 using Elvavex.Web.Config;
 using Elvavex.Web.Helpers;
-using Elvavex.Web.Mails;
 using Elvavex.Web.Models;
-using Elvavex.Web.Repositories;
 using Elvavex.Web.Services;
 using System.Threading.Tasks;
 using Elvavex.Web.Components.Front;

@@ -1,4 +1,3 @@
-using Elvavex.Web.Extensions;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

@@ -63,6 +63,12 @@ public partial class ModalInput<T> : ModalTypedBase<T>
         if (OnKeyPress != null)
             OnKeyPress(e);
     }
+    /// <summary>
+    /// The edit type the caller set on the dialog's options; a plain input without options.
+    /// </summary>
+    private Web.ModalEditType getEditType()
+        => Options?.EditType ?? Web.ModalEditType.Input;
+
     private TextRole getRole()
         => getEditType() switch
         {

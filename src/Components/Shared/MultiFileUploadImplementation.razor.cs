@@ -1,5 +1,4 @@
 using Blazorise;
-using Elvavex.Extensions;
 using Elvavex.Helpers;
 using Elvavex.Web;
 using Elvavex.Web.Services;

@@ -1,4 +1,3 @@
-using System.Diagnostics.Eventing.Reader;
 
 using Elvavex.BlazorAdmin.Components.Admin;
 using Elvavex.Config;

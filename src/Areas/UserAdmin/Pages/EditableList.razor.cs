@@ -1,5 +1,4 @@
 using Blazorise;
-using Blazorise.DataGrid;
 using Elvavex.Contents;
 using Elvavex.Helpers;
 using Microsoft.AspNetCore.Components;

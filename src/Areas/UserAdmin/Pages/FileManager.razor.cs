@@ -6,8 +6,6 @@ using Elvavex.Contents;
 using Elvavex.Web;
 using Elvavex.Web.Services;
 using Elvavex.WebModules;
-using Elvavex.Config.Settings;
-using Elvavex.WebModules.Modules.FileManager;
 
 namespace Elvavex.BlazorAdmin.Areas.UserAdmin.Pages;
 

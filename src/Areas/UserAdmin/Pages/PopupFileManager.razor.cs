@@ -11,13 +11,11 @@ using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.JSInterop;
 
 using Elvavex.Config;
-using Elvavex.Config.Settings;
 using Elvavex.Contents;
 using Elvavex.Web;
 using Elvavex.Web.Services;
 using Blazorise;
 using Elvavex.WebModules;
-using Elvavex.WebModules.Modules.FileManager;
 using static System.Net.Mime.MediaTypeNames;
 using Microsoft.Net.Http.Headers;
 

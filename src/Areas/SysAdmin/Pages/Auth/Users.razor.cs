@@ -35,7 +35,7 @@ namespace Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Auth
             // a sort column, rows come back in store order.
             if (dataCtx.Sort != null)
                 users = dataCtx.Direction ==
-                        BlazoriseDataGridSortDirection.Ascending
+                        System.ComponentModel.ListSortDirection.Ascending
                     ? users.OrderBy(dataCtx.Sort.Property)
                     : users.OrderByDescending(dataCtx.Sort.Property);
             // All users are loaded in one list, with no paging. Task.FromResult only adapts the
@@ -68,7 +68,7 @@ namespace Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Auth
             // the edited selection against.
             var roles = (await userManager.GetRolesAsync(user)).ToArray();
             var u = new UserModel(user,roles);
-            await modalService.EditableAsync("Nový uživatel", null, 
+            await modalService.EditableAsync<UserModel>("Nový uživatel", null, 
                 new(u, null, null),
                 async (b, u) =>
             {

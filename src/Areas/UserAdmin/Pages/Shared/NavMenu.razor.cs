@@ -27,6 +27,12 @@ public class NavMenu : ComponentBase
         builder.OpenComponent<Sidebar>(0);
         builder.AddComponentParameter(1, "Data", sidebarInfo);
         builder.CloseComponent();
+        // A system admin also gets the system admin's menu.
+        if (isSysAdmin)
+        {
+            builder.OpenComponent<SysAdmin.Pages.Shared.NavMenu>(2);
+            builder.CloseComponent();
+        }
     }
 
     /// <summary>
