@@ -208,8 +208,8 @@ namespace Elvavex.BlazorAdmin.Services
             var opts = editable.GetOptions(context);
             var mopts = new ModalOptions
             {
-                Title = opts.EditTitle,
-                Description = opts.EditDescription,
+                Title = title,
+                Description = text?.ToString(),
                 Buttons = editableService.Options.AutoSave && opts.AllowAutosave ? ModalButton.GetButtons(ModalButtonType.Save) : ModalButton.GetButtons(ModalButtonType.WriteChanges, ModalButtonType.Cancel),
                 CustomActions = editable.GetCustomActions(context),
                 Size = ModalDisplaySize.Default,
@@ -319,15 +319,15 @@ namespace Elvavex.BlazorAdmin.Services
                 b.AddAttribute(11, nameof(ModalInput<T>.Options), TypeCheck(opts));
                 // Every edit writes back into the shared captured variable, so postAction and the
                 // returned accessor always see the latest value.
-                b.AddAttribute(12, nameof(ModalInput<T>.OnChange), (T? r) => initial = r);
-                b.AddAttribute(13, nameof(ModalInput<T>.OnKeyPress), async (KeyboardEventArgs e) => await onInputKeyPress(e, opts));
+                b.AddAttribute(12, nameof(ModalInput<T>.OnChange), (Action<T?>)(r => initial = r));
+                b.AddAttribute(13, nameof(ModalInput<T>.OnKeyPress), (Action<KeyboardEventArgs>)(async e => await onInputKeyPress(e, opts)));
                 b.CloseComponent();
                 return () => initial;
             }));
         }
 
         /// <summary>
-        /// For the Input edit type keys are left to the input itself; other edit types map Enter to
+        /// For the memo edit type keys are left to the input itself; other edit types map Enter to
         /// the first ok/yes button and Esc to the first cancel/no button. If no such button exists,
         /// FirstOrDefault yields a default entry and its Value is dereferenced.
         /// </summary>
@@ -335,7 +335,7 @@ namespace Elvavex.BlazorAdmin.Services
         {
             switch (opts.EditType)
             {
-                case ModalEditType.Input:
+                case ModalEditType.MemoEdit:
                     break;
                 default:
                     if (e.Key == "Enter")

@@ -10,6 +10,8 @@ using Microsoft.AspNetCore.WebUtilities;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
+// Editable forms save each change at once when the setting Elvavex:AutoSave is true.
+builder.Services.AddSingleton(new Elvavex.Web.Services.EditableServiceOptions { AutoSave = builder.Configuration.GetValue<bool>("Elvavex:AutoSave") });
 builder.Services.AddElvavexCore(builder.Configuration);
 builder.Services.AddBlazorAdmin();
 builder.Services.AddRazorPages();
