@@ -27,12 +27,14 @@ namespace Elvavex.BlazorAdmin.Tests
     /// </summary>
     public class AdminTestContext : BunitContext
     {
-        public AdminTestContext()
+        /// <param name="addServices">Registers a test's own services before the framework starts.</param>
+        public AdminTestContext(Action<IServiceCollection> addServices = null)
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
             Services.AddElvavexCore(TestData.Configuration);
             Services.AddBlazorAdmin();
             Services.AddLogging();
+            addServices?.Invoke(Services);
             Elvavex.Environment.Init(Services, TestData.Configuration);
         }
     }

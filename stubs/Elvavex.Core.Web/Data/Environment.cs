@@ -44,7 +44,7 @@ namespace Elvavex
             if (configuration != null) Configure(configuration);
             if (ServiceProvider == serviceProvider) return;
             ServiceProvider = serviceProvider;
-            Directory.CreateDirectory(Current.CmsDataPhysicalPath);
+            Directory.CreateDirectory(Path.Combine(Current.CmsDataPhysicalPath, "tmp"));
             foreach (var init in serviceProvider.GetServices<IDataInitializer>()) init.Initialize(serviceProvider);
         }
 
