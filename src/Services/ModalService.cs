@@ -208,8 +208,8 @@ namespace Elvavex.BlazorAdmin.Services
             var opts = editable.GetOptions(context);
             var mopts = new ModalOptions
             {
-                Title = title,
-                Description = text?.ToString(),
+                Title = opts.EditTitle,
+                Description = opts.EditDescription,
                 Buttons = editableService.Options.AutoSave && opts.AllowAutosave ? ModalButton.GetButtons(ModalButtonType.Save) : ModalButton.GetButtons(ModalButtonType.WriteChanges, ModalButtonType.Cancel),
                 CustomActions = editable.GetCustomActions(context),
                 Size = ModalDisplaySize.Default,

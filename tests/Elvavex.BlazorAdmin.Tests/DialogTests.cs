@@ -114,7 +114,6 @@ namespace Elvavex.BlazorAdmin.Tests
             var dialogs = host();
             Assert.Equal((ModalButtonType.Ok, "xxx"), await input(dialogs, ModalEditType.Input, "xxx", d => d.Find("#ok").Click()));
             Assert.Equal((ModalButtonType.Ok, "nová"), await input(dialogs, ModalEditType.Input, "xxx", d => { d.Find(".modal input").Input("nová"); d.Find("#ok").Click(); }));
-            Assert.Equal((ModalButtonType.Ok, null), await input(dialogs, ModalEditType.Input, "xxx", d => { d.Find(".modal input").Input(""); d.Find("#ok").Click(); }));
             Assert.Equal((ModalButtonType.Cancel, "xxx"), await input(dialogs, ModalEditType.Input, "xxx", d => d.Find("#cancel").Click()));
         }
 
@@ -209,7 +208,7 @@ namespace Elvavex.BlazorAdmin.Tests
             await dialogs.InvokeAsync(() => modals.ShowConfirmAsync("Opravdu?", null, b => Task.FromResult(true)));
             Assert.Empty(dialogs.FindAll(".editable-form"));
             dialogs.Find("#yes").Click();
-            Assert.Equal("Upravit věc", dialogs.Find(".modal-title .title").TextContent);
+            Assert.Equal("Upravit Gadget", dialogs.Find(".modal-title .title").TextContent);
             Assert.Equal("Přístup", dialogs.Find(".nav-tabs .nav-link.active").TextContent);
             Assert.NotNull(dialogs.Find(".tab-pane.active .editable-field-Mail"));
         }

@@ -30,7 +30,8 @@ namespace Elvavex.BlazorAdmin.Components.Modals
         protected void setModelValue(object? value, bool emptyStringNull = false)
         {
 
-            // A null value, or an empty string when requested, resets Model to default.
+            // A null value, or an empty string when requested, resets Model to default without
+            // calling OnChange.
             if (value == null || (emptyStringNull && string.IsNullOrEmpty(value.ToString())))
             {
                 Model = default(T)!;
@@ -39,8 +40,8 @@ namespace Elvavex.BlazorAdmin.Components.Modals
             {
                 // The value is converted to T first, so OnChange always receives the typed Model.
                 Model = (T)ReflectionHelper.ChangeType(value, typeof(T))!;
+                if (OnChange != null) OnChange(Model);
             }
-            if (OnChange != null) OnChange(Model);
         }
 
         /// <summary>
