@@ -12,6 +12,7 @@ var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
 builder.Services.AddElvavexCore(builder.Configuration);
 builder.Services.AddBlazorAdmin();
+builder.Services.AddKeyedScoped<Elvavex.Web.Services.IAdminPageService, SampleAdminPageService>("sample");
 builder.Services.AddRazorPages();
 builder.Services.AddServerSideBlazor();
 builder.Services.AddCascadingAuthenticationState();
