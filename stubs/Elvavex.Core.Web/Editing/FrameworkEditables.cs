@@ -16,7 +16,7 @@ namespace Elvavex.Web.Services.Editable
     {
         public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
         {
-            if (context.ForCreate)
+            if (context?.ForCreate == true)
                 yield return this.Field(it => it.Name).WithTitle("Název")
                     .WithNotNull("Název webu musí být vyplněn.")
                     .WithValidation((f, v, t) => string.IsNullOrEmpty(v as string) || new Site((string)v).AsActual(false) == null, "Web s tímto názvem již existuje.");
@@ -28,7 +28,7 @@ namespace Elvavex.Web.Services.Editable
         }
 
         public override EditableOptions GetOptions(EditableContext context)
-            => new EditableOptions { EditTitle = "Upravit web", CreateTitle = "Nový web" };
+            => new EditableOptions { EditTitle = "Upravit web", CreateTitle = "Nový web", GridTitle = "Weby" };
     }
 
     /// <summary>A page: its name (given once, unique in the site), title, layout, type, publishing and order.</summary>
@@ -36,7 +36,7 @@ namespace Elvavex.Web.Services.Editable
     {
         public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
         {
-            if (context.ForCreate)
+            if (context?.ForCreate == true)
                 yield return this.Field(it => it.Name).WithTitle("Název (adresa)")
                     .WithNotNull("Název stránky musí být vyplněn.")
                     .WithValidation((f, v, t) => string.IsNullOrEmpty(v as string)
@@ -51,7 +51,7 @@ namespace Elvavex.Web.Services.Editable
         }
 
         public override EditableOptions GetOptions(EditableContext context)
-            => new EditableOptions { EditTitle = "Upravit stránku", CreateTitle = "Nová stránka" };
+            => new EditableOptions { EditTitle = "Upravit stránku", CreateTitle = "Nová stránka", GridTitle = "Stránky" };
     }
 
     /// <summary>
