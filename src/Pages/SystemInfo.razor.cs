@@ -14,6 +14,7 @@ namespace Elvavex.BlazorAdmin.Pages
     /// application state; requires an authenticated user.
     /// </summary>
     [Route("/systeminfo")]
+    [Route("/adminapp/systeminfo")]
     [Layout(typeof(Shared.MainLayout))]
     [Authorize]
     public class SystemInfo : DevComponentBase<AppState>

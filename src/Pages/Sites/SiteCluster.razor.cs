@@ -15,12 +15,16 @@ namespace Elvavex.BlazorAdmin.Pages.Sites
     {
         [Parameter] public string Display { get; set; }
 
+        // The page tree needs a site: none named and none selected goes to the cluster.
+        public SiteCluster() { SiteRequired = true; }
+
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             // Same switch as the cluster page: "list" in any case renders the flat editable list.
             if ((Display ?? "").ToLower() == "list")
             {
                 builder.OpenComponent<DevEditablePage<Page>>(0);
+                builder.AddComponentParameter(8, "SiteName", SiteName);
                 builder.CloseComponent();
                 return;
             }
