@@ -225,7 +225,8 @@ namespace Elvavex.BlazorAdmin.Components
                 if (result == Web.ModalButtonType.Yes)
                 {
                     // The delete runs only after the user answers yes; any other button does nothing.
-                    menuAsyncWithProgress("Delete site...", () => manager.Remove(Item, true));
+                    // The removed site's node then renders nothing (cleared between renders).
+                    menuAsyncWithProgress("Delete site...", () => { manager.Remove(Item, true); InvokeAsync(() => Item = null); });
                 }
 
                 return Task.FromResult(true);

@@ -157,6 +157,8 @@ namespace Elvavex.BlazorAdmin.Components
                 {
                     if (b && Update != null)
                         Update(i, null); 
+                    // The row shows the saved values.
+                    if (b) await InvokeAsync(StateHasChanged);
                     return true;
                 }
             );

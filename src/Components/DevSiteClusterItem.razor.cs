@@ -226,6 +226,8 @@ namespace Elvavex.BlazorAdmin.Components
                     menuAsyncWithProgress("Delete page...", () =>
                     {
                         manager.Remove(this.Item, true);
+                        // The removed page's node then renders nothing (cleared between renders).
+                        InvokeAsync(() => this.Item = null);
                     });
                 return Task.FromResult(true);
             });
