@@ -146,12 +146,18 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.Null(pages.Get(site, "kontakt"));
         }
 
-        [Fact]
-        public void ThePagesNeedASiteAndTheListShowsTheSiteOfTheAddress()
+        [Theory]
+        [InlineData(null)]
+        [InlineData("t10-nikde")]
+        public void WithoutAKnownSiteThePagesGoToTheCluster(string siteName)
         {
-            context.Render<SiteCluster>();
+            context.Render<SiteCluster>(p => p.Add(it => it.SiteName, siteName));
             Assert.EndsWith("/adminapp/cluster", location);
+        }
 
+        [Fact]
+        public void ThePageListShowsTheSiteOfTheAddress()
+        {
             var site = new Site("t10-sklep");
             sites.Add(site);
             service<IPageManager>().Add(new Page(site, "regal"));
