@@ -14,6 +14,7 @@ builder.WebHost.UseStaticWebAssets();
 builder.Services.AddSingleton(new Elvavex.Web.Services.EditableServiceOptions { AutoSave = builder.Configuration.GetValue<bool>("Elvavex:AutoSave") });
 builder.Services.AddElvavexCore(builder.Configuration);
 builder.Services.AddBlazorAdmin();
+builder.Services.AddKeyedScoped<Elvavex.Web.Services.IAdminPageService, SampleAdminPageService>("sample");
 builder.Services.AddRazorPages();
 builder.Services.AddServerSideBlazor();
 builder.Services.AddCascadingAuthenticationState();
