@@ -23,6 +23,7 @@ namespace Elvavex.BlazorAdmin.Components.Admin
 
 		private bool stateLoaded = false;
 		private IProgressControl? progress;
+		private Func<Task>? openUpload;
 
 		protected ManagedDir rootDir = null!;
 		protected ManagedDir? currentDir { get; set; }
@@ -91,6 +92,7 @@ namespace Elvavex.BlazorAdmin.Components.Admin
 					}
 				}
 			}
+			stateLoaded = true;
 
 			return base.StateHasChanged(arg, key);
 		}
@@ -462,8 +464,10 @@ namespace Elvavex.BlazorAdmin.Components.Admin
 				builder.OpenElement(33, "div");
 				builder.AddAttribute(34, "class", "upload-btn");
 				builder.AddAttribute(35, "title", "Nahrát soubory");
+				builder.AddAttribute(138, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => openUpload!()));
 				builder.OpenComponent<MultiFileUploadImplementation>(36);
 				builder.AddComponentParameter(37, "OnUploaded", new Func<IFileUploadInfo, Task>(fileUpload));
+				builder.AddComponentParameter(38, "OnInit", new Func<MultifileInitArgs, Task>(args => { openUpload = args.Open; return Task.CompletedTask; }));
 				builder.CloseComponent();
 				builder.OpenComponent<Icon>(39);
 				builder.AddComponentParameter(40, "Name", IconName.FileUpload);

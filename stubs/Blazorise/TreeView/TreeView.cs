@@ -76,7 +76,7 @@ public class TreeView<TNode> : BaseComponent
                 b.AddAttribute(7, "aria-expanded", isExpanded ? "true" : "false");
                 b.AddAttribute(8, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => toggle(node)));
             }
-            b.AddMarkupContent(9, isExpanded ? "<i class=\"fas fa-chevron-down\"></i>" : "<i class=\"fas fa-chevron-right\"></i>");
+            b.AddContent(9, isExpanded ? "▾" : "▸");
             b.CloseElement();
             b.OpenElement(10, "span");
             var isSelected = EqualityComparer<TNode>.Default.Equals(node, selected);
