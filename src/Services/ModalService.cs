@@ -319,8 +319,8 @@ namespace Elvavex.BlazorAdmin.Services
                 b.AddAttribute(11, nameof(ModalInput<T>.Options), TypeCheck(opts));
                 // Every edit writes back into the shared captured variable, so postAction and the
                 // returned accessor always see the latest value.
-                b.AddAttribute(12, nameof(ModalInput<T>.OnChange), (T? r) => initial = r);
-                b.AddAttribute(13, nameof(ModalInput<T>.OnKeyPress), async (KeyboardEventArgs e) => await onInputKeyPress(e, opts));
+                b.AddAttribute(12, nameof(ModalInput<T>.OnChange), (Action<T?>)(r => initial = r));
+                b.AddAttribute(13, nameof(ModalInput<T>.OnKeyPress), (Action<KeyboardEventArgs>)(async e => await onInputKeyPress(e, opts)));
                 b.CloseComponent();
                 return () => initial;
             }));
