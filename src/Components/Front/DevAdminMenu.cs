@@ -183,6 +183,7 @@ public class DevAdminMenu : FrontComponentBase
         using (withoutRender())
         {
             await base.OnInitializedAsync();
+            fullName = (await authService.GetLoggedUserAsync())?.FullName ?? "";
 
             // Keeps only services keyed "Form" and flattens the SubItems of each one's first
             // sidebar item; a service whose first item has null SubItems adds nothing.
