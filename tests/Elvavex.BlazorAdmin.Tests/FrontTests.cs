@@ -30,6 +30,7 @@ namespace Elvavex.BlazorAdmin.Tests
 
         public FrontTests()
         {
+            context.Renderer.SetRendererInfo(new RendererInfo("Server", true));
             page = new Page(site, "p" + Guid.NewGuid().ToString("N")[..10]) { PageTitle = "Domů", IsPublished = true };
             page.Add();
             signIn(true, true);
@@ -102,11 +103,11 @@ namespace Elvavex.BlazorAdmin.Tests
         [Theory]
         [InlineData(true)]
         [InlineData(false)]
-        public void TheSysMenuAndItsBlockAreOnlyForASystemAdmin(bool sysAdmin)
+        public async Task TheSysMenuAndItsBlockAreOnlyForASystemAdmin(bool sysAdmin)
         {
             signIn(true, sysAdmin);
             var users = context.Services.GetRequiredService<UserManager<AccountUser>>();
-            if (users.FindByNameAsync("jana").Result == null) users.CreateAsync(new AccountUser { UserName = "jana", FullName = "Jana Nová" }, "jana123").Wait();
+            if (await users.FindByNameAsync("jana") == null) await users.CreateAsync(new AccountUser { UserName = "jana", FullName = "Jana Nová" }, "jana123");
             context.Authorization.SetAuthorized("jana");
             var bar = context.Render<DevAdminMenu>();
             Assert.Contains("Jana Nová", bar.Find(".admin-name").TextContent);

@@ -27,22 +27,21 @@ namespace Elvavex.BlazorAdmin.Tests
     /// </summary>
     public class AdminTestContext : BunitContext
     {
-        /// <summary>The signed-in user of the components (none at first).</summary>
-        public Bunit.TestDoubles.BunitAuthorizationContext Authorization { get; }
-
         public AdminTestContext()
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
             Services.AddElvavexCore(TestData.Configuration);
-            Services.AddBlazorAdmin();
-            Services.AddLogging();
-            // What the host gives the front components: its lifetime and the prerender's state.
+            // What the host gives the front components: its lifetime, the prerender's state and the signed-in user.
             Services.AddSingleton<Microsoft.Extensions.Hosting.IHostApplicationLifetime, Microsoft.Extensions.Hosting.Internal.ApplicationLifetime>();
             this.AddBunitPersistentComponentState();
             Authorization = this.AddAuthorization();
-            Renderer.SetRendererInfo(new Microsoft.AspNetCore.Components.RendererInfo("Server", true));
+            Services.AddBlazorAdmin();
+            Services.AddLogging();
             Elvavex.Environment.Init(Services, TestData.Configuration);
         }
+
+        /// <summary>The signed-in user of the components (none at first).</summary>
+        public Bunit.TestDoubles.BunitAuthorizationContext Authorization { get; }
     }
 
     /// <summary>The host stand-in started in memory on the shared data folder.</summary>
