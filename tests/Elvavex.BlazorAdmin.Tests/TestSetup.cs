@@ -32,11 +32,18 @@ namespace Elvavex.BlazorAdmin.Tests
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
             Services.AddElvavexCore(TestData.Configuration);
+            // What the host gives the front components: its lifetime, the prerender's state and the signed-in user.
+            Services.AddSingleton<Microsoft.Extensions.Hosting.IHostApplicationLifetime, Microsoft.Extensions.Hosting.Internal.ApplicationLifetime>();
+            this.AddBunitPersistentComponentState();
+            Authorization = this.AddAuthorization();
             Services.AddBlazorAdmin();
             Services.AddLogging();
             addServices?.Invoke(Services);
             Elvavex.Environment.Init(Services, TestData.Configuration);
         }
+
+        /// <summary>The signed-in user of the components (none at first).</summary>
+        public Bunit.TestDoubles.BunitAuthorizationContext Authorization { get; }
     }
 
     /// <summary>The host stand-in started in memory on the shared data folder.</summary>
