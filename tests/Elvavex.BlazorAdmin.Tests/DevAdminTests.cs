@@ -58,6 +58,7 @@ namespace Elvavex.BlazorAdmin.Tests
 
             menu(cut, "t10-sad", "Take online");
             cut.WaitForAssertion(() => Assert.True(sites.IsOnline(new Site("t10-sad"))));
+            cut.WaitForAssertion(() => Assert.Equal(4, seen.Count));
 
             node(cut, "t10-sad").QuerySelector("a[title=t10-sad]").Click();
             Assert.Equal("t10-sad", service<IStateStore<AppState>>().State.CurrentSite);

@@ -22,7 +22,10 @@ namespace Elvavex.BlazorAdmin.Tests
 
         public FileManagerTests()
         {
-            if (Directory.Exists(media)) Directory.Delete(media, true);
+            // Other tests may have made the folder under another case ("/media/...").
+            if (Directory.Exists(TestData.DataPath))
+                foreach (var dir in Directory.GetDirectories(TestData.DataPath, "media", new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive }))
+                    Directory.Delete(dir, true);
         }
 
         static string file(string path, string text = "x")
