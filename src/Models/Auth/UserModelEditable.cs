@@ -54,7 +54,7 @@ namespace Elvavex.BlazorAdmin.Models.Auth
             yield return this.Field(it => it.Password)
                 .WithTitle("Heslo")
                 .WithEditor(EditFieldType.Password)
-                .WithValidation((f, v, t) => this.usermanager.PasswordValidators.All(it => it.ValidateAsync(usermanager, null, (string)v).AsyncResult().Succeeded), "Heslo nesplňuje minimální požadavky.");
+                .WithValidation((f, v, t) => string.IsNullOrEmpty((string)v) || this.usermanager.PasswordValidators.All(it => it.ValidateAsync(usermanager, null, (string)v).AsyncResult().Succeeded), "Heslo nesplňuje minimální požadavky.");
 
             yield return this.Field(it => it.Roles)
                 .WithMultiLookupEditor(() =>
@@ -86,6 +86,8 @@ namespace Elvavex.BlazorAdmin.Models.Auth
                         // before the lookup.
                         if (!EmailValidation.ValidateEmail((string)value)) return false;
                         user = await this.usermanager.FindByEmailAsync((string)value);
+                        // The edited user's own address is not taken.
+                        if (user != null && user.UserName == (target as UserModel)?.UserName) user = null;
                         break;
                 }
 
