@@ -185,6 +185,7 @@ public class PersistableListPage<T> : ComponentBase, IPersistableListPage where 
                 }
                 // Returns the grid service's result directly, so the in-memory count, Skip and
                 // Take below never run for content types.
+                context.CustomFilter = customFilter;
                 return await getGridData(context);
             }
             else {

@@ -8,6 +8,7 @@ using Elvavex.Web;
 using Elvavex.Contents;
 using Elvavex.Web.Services;
 using System.Linq.Expressions;
+using Microsoft.EntityFrameworkCore;
 
 namespace Elvavex.BlazorAdmin.Components.Admin;
 
@@ -30,6 +31,8 @@ public class PostedFormList<T> : ComponentBase where T : FormPosted, new()
         // The fragment ignores its context and uses the captured page reference, which is assigned
         // when the child is created and so before the child renders this fragment.
         builder.AddAttribute(2, "Columns", (RenderFragment<IPersistableListPage>)(context => renderColumns));
+        // Only the entries posted through this form module.
+        builder.AddComponentParameter(7, "CustomFilter", (Func<IQueryable<T>, DbContext, IQueryable<T>>)((q, ctx) => q.Where(it => it.ModuleKey == Config.ModuleKey)));
         builder.AddComponentReferenceCapture(6, value => page = (PersistableListPage<T>)value);
         builder.CloseComponent();
     }

@@ -171,9 +171,15 @@ namespace Elvavex.Web.Services.Editable
     {
         public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
         {
-            yield return this.Field(it => it.Name).WithTitle("Jméno");
-            yield return this.Field(it => it.Email).WithTitle("E-mail").WithEditor(EditFieldType.Email).WithEmailValidation();
-            yield return this.Field(it => it.Text).WithTitle("Text").WithEditor(EditFieldType.Memo);
+            // The list of the entries searches all three.
+            foreach (var field in new[] {
+                this.Field(it => it.Name).WithTitle("Jméno"),
+                this.Field(it => it.Email).WithTitle("E-mail").WithEditor(EditFieldType.Email).WithEmailValidation(),
+                this.Field(it => it.Text).WithTitle("Text").WithEditor(EditFieldType.Memo) })
+            {
+                field.AllowFilter = true;
+                yield return field;
+            }
         }
 
         public override object CreateNew(EditableContext context)

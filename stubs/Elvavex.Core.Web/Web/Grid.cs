@@ -569,6 +569,8 @@ namespace Elvavex.Web.Services
         public int PageSize { get; set; } = int.MaxValue;
         public string RepositoryName { get; set; }
         public object Grid { get; set; }
+        /// <summary>Narrows the repository query (a list page's own filter and its search).</summary>
+        public Func<IQueryable<T>, DbContext, IQueryable<T>> CustomFilter { get; set; }
     }
 
     /// <summary>Reads grid pages of content items from a repository database.</summary>
@@ -580,6 +582,7 @@ namespace Elvavex.Web.Services
             if (typeof(ContentBase).IsAssignableFrom(typeof(T))) RepositoryService.EnsureTable(typeof(T), repository);
             using var db = RepositoryDbContext.Create(repository);
             IQueryable<T> query = db.Set<T>();
+            if (context.CustomFilter != null) query = context.CustomFilter(query, db);
             return await GetPageAsync(query, context);
         }
 
