@@ -4,15 +4,6 @@ using Elvavex.Authentication;
 using Elvavex.BlazorAdmin;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
-using Elvavex.Web;
-using Elvavex.Web.Services;
-using System.Globalization;
-using System.Net;
-using System.Text;
-using UglyToad.PdfPig.Content;
-using UglyToad.PdfPig.Core;
-using UglyToad.PdfPig.Fonts.Standard14Fonts;
-using UglyToad.PdfPig.Writer;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.AspNetCore.WebUtilities;
@@ -45,32 +36,32 @@ app.MapGet("/media/{**path}", (string path) => dataFile("media", path));
 app.MapGet("/tmp/{**path}", (string path) => dataFile("tmp", path));
 
 // The report previews the reports page links to: the report's HTML page, and a PDF of its title and table text.
-IResult report(ReportService reports, string site, string uuid, Func<ReportConfig, IResult> show)
+IResult report(Elvavex.Web.Services.ReportService reports, string site, string uuid, Func<ReportConfig, IResult> show)
 {
     var config = reports.Get(uuid, site);
     if (config == null) return Results.Text($"Report '{uuid}' of site '{site}' does not exist.", statusCode: 404);
     try { return show(config); }
     catch (Exception ex) when (ex is IOException or InvalidOperationException) { return Results.Text(ex.Message, statusCode: 404); }
 }
-app.MapGet("/sysadmin/report/preview/{site}/{uuid}", (ReportService reports, string site, string uuid) => report(reports, site, uuid, config =>
-    Results.Content($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{WebUtility.HtmlEncode(config.Title ?? config.UUID)}</title></head><body>"
+app.MapGet("/sysadmin/report/preview/{site}/{uuid}", (Elvavex.Web.Services.ReportService reports, string site, string uuid) => report(reports, site, uuid, config =>
+    Results.Content($"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>{System.Net.WebUtility.HtmlEncode(config.Title ?? config.UUID)}</title></head><body>"
         + reports.GetAsHtml(config, null, true).Result + "</body></html>", "text/html; charset=utf-8")))
-    .RequireAuthorization(new SysAdminAuthorizeAttribute());
-app.MapGet("/sysadmin/report/previewpdf/{site}/{uuid}", (ReportService reports, string site, string uuid) => report(reports, site, uuid, config =>
+    .RequireAuthorization(new Elvavex.Web.SysAdminAuthorizeAttribute());
+app.MapGet("/sysadmin/report/previewpdf/{site}/{uuid}", (Elvavex.Web.Services.ReportService reports, string site, string uuid) => report(reports, site, uuid, config =>
 {
     var (columns, rows) = reports.ReadData(config);
-    // The standard PDF fonts know no Czech letters beyond Latin-1: they lose their accents.
-    string text(string s) => new string((s ?? "").Normalize(NormalizationForm.FormD).Where(c => c < 256 && CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark).ToArray());
-    var pdf = new PdfDocumentBuilder();
-    var font = pdf.AddStandard14Font(Standard14Font.Helvetica);
-    var bold = pdf.AddStandard14Font(Standard14Font.HelveticaBold);
-    PdfPageBuilder page = null;
+    // The built-in PDF fonts write no accented letters: the text loses its accents.
+    string text(string s) => new string((s ?? "").Normalize(System.Text.NormalizationForm.FormD).Where(c => c < 256 && char.GetUnicodeCategory(c) != System.Globalization.UnicodeCategory.NonSpacingMark).ToArray());
+    var pdf = new UglyToad.PdfPig.Writer.PdfDocumentBuilder();
+    var font = pdf.AddStandard14Font(UglyToad.PdfPig.Fonts.Standard14Fonts.Standard14Font.Helvetica);
+    var bold = pdf.AddStandard14Font(UglyToad.PdfPig.Fonts.Standard14Fonts.Standard14Font.HelveticaBold);
+    UglyToad.PdfPig.Writer.PdfPageBuilder page = null;
     double y = 0, width = 545.0 / Math.Max(1, columns.Count);
-    void line(IEnumerable<string> cells, PdfDocumentBuilder.AddedFont f)
+    void line(IEnumerable<string> cells, UglyToad.PdfPig.Writer.PdfDocumentBuilder.AddedFont f)
     {
-        if (page == null || y < 40) (page, y) = (pdf.AddPage(PageSize.A4), 800);
+        if (page == null || y < 40) (page, y) = (pdf.AddPage(UglyToad.PdfPig.Content.PageSize.A4), 800);
         int i = 0;
-        foreach (var cell in cells) page.AddText(text(cell), 10, new PdfPoint(25 + width * i++, y), f);
+        foreach (var cell in cells) page.AddText(text(cell), 10, new UglyToad.PdfPig.Core.PdfPoint(25 + width * i++, y), f);
         y -= 16;
     }
     line([config.Title ?? config.UUID], bold);
@@ -78,7 +69,7 @@ app.MapGet("/sysadmin/report/previewpdf/{site}/{uuid}", (ReportService reports, 
     foreach (var row in rows) line(columns.Select(c => row.GetValueOrDefault(c)), font);
     return Results.File(pdf.Build(), "application/pdf");
 }))
-    .RequireAuthorization(new SysAdminAuthorizeAttribute());
+    .RequireAuthorization(new Elvavex.Web.SysAdminAuthorizeAttribute());
 
 // Sign-in and sign-out, posted by the admin's login dialog and user info.
 app.MapPost("/post-login", async (HttpContext context, IElvavexAuthService auth) =>
