@@ -34,7 +34,8 @@ namespace Elvavex.BlazorAdmin
             services.AddScoped<AdminPageService, BlazorAdminPageService>();
             services.AddScoped<FrontHtmlService, BlazorFrontHtmlService>();
             services.AddScoped<Web.Services.DynamicPage.PageItemFactory, Services.DynamicPage.PageItemFactory>();
-            services.AddScoped<ICustomEditableControl, MultiObjectEditableService>();
+            services.AddScoped<MultiObjectEditableService>();
+            services.AddScoped<ICustomEditableControl>(sp => sp.GetRequiredService<MultiObjectEditableService>());
             services.AddScoped<IStateReducer<AppState>, AppStateReducer>();
             services.AddScoped<IStateReducer<ProgressState>, ProgressReducer>();
             services.AddScoped<IEditable<UserModel>, UserModelEditable>();

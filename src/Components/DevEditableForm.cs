@@ -266,7 +266,7 @@ namespace Elvavex.BlazorAdmin.Components {
                 {
                     // Every editor reports back through valueChanged and gets the form's layout
                     // sizes in an anonymous object.
-                    __builder2.AddContent(35, editableService.RenderFieldEditor(f, Editable, EditableContext, valueChanged, null, new { Horizontal = Horizontal, LabelSize = LabelColumnSize, EditSize = EditColumnSize, FieldSize = FieldColumnSize }));
+                    __builder2.AddContent(35, editableService.RenderFieldEditor(f, Editable, EditableContext, valueChanged, null, new { Horizontal = Horizontal, LabelColumnSize = LabelColumnSize, EditColumnSize = EditColumnSize, FieldColumnSize = FieldColumnSize }));
                 }
             }
             ;

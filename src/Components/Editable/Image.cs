@@ -137,7 +137,7 @@ public class Image : EditableContentComponentBase
     /// <summary>
     /// Each selected file is buffered fully in memory, saved, and its URL stored, one after
     /// another, so with several files the last one saved is the value. An exception shows a modal
-    /// and skips the remaining files.
+    /// and skips the remaining files; the upload button comes back either way.
     /// </summary>
     async
 
@@ -163,7 +163,7 @@ public class Image : EditableContentComponentBase
         {
             await this.modalService.ShowExceptionAsync(ex);
         }
-        finally { StateHasChanged(); }
+        finally { isProgress = false; StateHasChanged(); }
     }
 
     async Task OnProgressed(FileProgressedEventArgs e)

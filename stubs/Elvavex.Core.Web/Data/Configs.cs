@@ -88,6 +88,12 @@ namespace Elvavex.WebModules.Models
         public string Page { get; set; }
         public string Url { get; set; }
         public int Order { get; set; }
+        /// <summary>Address of the item's image.</summary>
+        public string Image { get; set; }
+        /// <summary>HTML shown with the item.</summary>
+        public string Description { get; set; }
+        /// <summary>Where the link opens: 0 the same window, 1 a new one.</summary>
+        public int Target { get; set; }
     }
 }
 

@@ -84,6 +84,8 @@ namespace Elvavex.Helpers
         public static T AsActual<T>(this T item, bool cached = true) where T : IPersistable
         {
             if (item == null) return default;
+            // A module's settings keep their defaults (the given item) until they are stored.
+            if (item is Elvavex.WebModules.Configs.ModuleConfigBase) return string.IsNullOrEmpty(item.UUID) ? item : Load(item, cached) ?? item;
             return Load(item, cached);
         }
 

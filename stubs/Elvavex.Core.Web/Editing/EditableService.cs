@@ -300,7 +300,7 @@ namespace Elvavex.Web.Services
         {
             var service = findControlService(field);
             if (service != null) return service.Render(editable, field, editableContext, onChange);
-            var (type, _) = FindControlComponent(field?.CustomEditType);
+            var (type, attribute) = FindControlComponent(field?.CustomEditType);
             if (type == null)
                 return b =>
                 {
@@ -309,7 +309,7 @@ namespace Elvavex.Web.Services
                     b.AddContent(2, $"Editor '{field?.CustomEditType}' is not available.");
                     b.CloseElement();
                 };
-            return b =>
+            RenderFragment control = b =>
             {
                 b.OpenComponent(0, type);
                 var parameters = new Dictionary<string, object>();
@@ -338,6 +338,40 @@ namespace Elvavex.Web.Services
                     ? EventCallback.Factory.Create(this, onChange) : (object)onChange);
                 b.AddMultipleAttributes(1, parameters);
                 b.CloseComponent();
+            };
+            if (attribute.ControlRender != EditableControlRenderType.Modal) return control;
+            // A control of its own dialog: the field shows its value and a button that opens the dialog.
+            async Task open()
+            {
+                var modalService = serviceProvider.GetRequiredService<IModalService>();
+                var dialog = modalService.CreateDialog();
+                dialog.ModalOptions = new ModalOptions { Title = field.Title, Buttons = ModalButton.GetButtons(ModalButtonType.Close) };
+                dialog.Content = control;
+                await modalService.ShowDialogAsync(dialog);
+            }
+            return b =>
+            {
+                var target = editableContext?.Target;
+                b.OpenElement(0, "div");
+                b.AddAttribute(1, "class", "form-group editable-field editable-field-" + field.Name?.ToLowerInvariant());
+                b.OpenElement(2, "label");
+                b.AddContent(3, field.Title);
+                b.CloseElement();
+                b.OpenElement(4, "div");
+                b.AddAttribute(5, "class", "input-group");
+                b.OpenElement(6, "input");
+                b.AddAttribute(7, "class", "form-control");
+                b.AddAttribute(8, "readonly", true);
+                b.AddAttribute(9, "value", field.DisplayTemplate != null ? field.FormatTemplate(target, field.DisplayTemplate) : field.GetValue(target)?.ToString());
+                b.CloseElement();
+                b.OpenElement(10, "button");
+                b.AddAttribute(11, "type", "button");
+                b.AddAttribute(12, "class", "btn btn-secondary");
+                b.AddAttribute(13, "onclick", EventCallback.Factory.Create(this, open));
+                b.AddContent(14, "Upravit");
+                b.CloseElement();
+                b.CloseElement();
+                b.CloseElement();
             };
         }
     }

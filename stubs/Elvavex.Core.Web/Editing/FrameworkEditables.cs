@@ -1,4 +1,4 @@
-// Stand-in for the framework: the editables of the framework's own types (sites, pages, page items, mails, reports, messages, posted forms, menus, SEO).
+// Stand-in for the framework: the editables of the framework's own types (sites, pages, page items, mails, reports, messages, posted forms and their settings, menus, languages, SEO).
 using System.Collections.Concurrent;
 using Elvavex.Common;
 using Elvavex.Helpers;
@@ -8,6 +8,8 @@ using Elvavex.Web.Models;
 using Elvavex.Web.Models.Mvc;
 using Elvavex.Web.Services.DynamicPage;
 using Elvavex.WebModules.Models;
+using Elvavex.WebModules.Configs;
+using Elvavex.Web.Components.Editable;
 
 namespace Elvavex.Web.Services.Editable
 {
@@ -25,7 +27,21 @@ namespace Elvavex.Web.Services.Editable
             yield return this.Field(it => it.DisplayName).WithTitle("Zobrazovaný název");
             yield return this.Field(it => it.Repository).WithTitle("Repozitář");
             yield return this.Field(it => it.IsOnline).WithTitle("Online");
+            if (context.ForCreate || context.Target is not Site site) yield break;
+            // What the site holds, each as a list of objects: its menu items, the languages of its repository, its form modules.
+            yield return itemList("Menu", "Menu", t => new MenuManager(null).GetMenuItems((Site)t).ToList(), new MultiObjectEditorOptions<Menu>
+            {
+                OnGetFields = e => e.ListFields(new EditableContext()),
+                OnNewItem = (e, m) => { m.SiteName = site.FullName; m.Repository = site.Repository ?? "base"; return m; },
+            });
+            yield return itemList("Languages", "Jazyky", t => new TranslationService().GetAllLanguages(((Site)t).Repository ?? "base"),
+                "{\"$type\": \"" + typeof(MultiObjectEditorOptions<Language>).FullName + "\"}");
+            yield return itemList("Forms", "Formuláře", t => PersistableHelper.All(new FormPostedConfig { SiteName = ((Site)t).FullName, UUID = "*" }).ToList(),
+                new MultiObjectEditorOptions<FormPostedConfig> { OnGetFields = e => e.ListFields(new EditableContext()), OnNewItem = (e, c) => { c.SiteName = site.FullName; return c; } });
         }
+
+        static EditableFieldInfo itemList(string name, string title, Func<object, object> items, object options)
+            => new EditableFieldInfo(name) { OnGetValue = items, ShowInList = false }.WithTitle(title).WithEditor("MultiObject", options);
 
         public override EditableOptions GetOptions(EditableContext context)
             => new EditableOptions { EditTitle = "Upravit web", CreateTitle = "Nový web" };
@@ -188,9 +204,13 @@ namespace Elvavex.Web.Services.Editable
     {
         public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
         {
-            yield return this.Field(it => it.Title).WithTitle("Název").WithNotNull("Název položky musí být vyplněn.");
+            yield return this.Field(it => it.Title).WithTitle("Název").WithEditor("Translation");
             yield return this.Field(it => it.Page).WithTitle("Odkaz").WithEditor("MenuTypeEditor")
                 .WithDisplayTemplate("{Page}{Url}");
+            yield return this.Field(it => it.Target).WithTitle("Otevřít").WithHideInList().WithEditor("Enum",
+                new EnumItemsOptions { EnumSelectType = EnumSelectType.RadioGroup, Items = { [0] = "Ve stejném okně", [1] = "V novém okně" } });
+            yield return this.Field(it => it.Image).WithTitle("Obrázek").WithHideInList().WithEditor("Image", new ImageEditorOptions { MaxWidth = "200px" });
+            yield return this.Field(it => it.Description).WithTitle("Popis").WithHideInList().WithEditor("Html");
             yield return this.Field(it => it.Order).WithTitle("Pořadí");
         }
 
@@ -199,6 +219,52 @@ namespace Elvavex.Web.Services.Editable
 
         public override EditableOptions GetOptions(EditableContext context)
             => new EditableOptions { EditTitle = "Upravit položku menu", CreateTitle = "Nová položka menu" };
+    }
+
+    /// <summary>A language of a repository.</summary>
+    public class LanguageEditable : EditableBase<Language>
+    {
+        public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
+        {
+            yield return this.Field(it => it.Code).WithTitle("Kód").WithNotNull("Kód jazyka musí být vyplněn.");
+            yield return this.Field(it => it.Name).WithTitle("Název");
+            yield return this.Field(it => it.Order).WithTitle("Pořadí");
+        }
+
+        public override EditableOptions GetOptions(EditableContext context)
+            => new EditableOptions { EditTitle = "Upravit jazyk", CreateTitle = "Nový jazyk" };
+    }
+
+    /// <summary>The settings of a form module: its key, menu title, content type, repository and the order of its entries.</summary>
+    public class FormPostedConfigEditable : EditableBase<FormPostedConfig>
+    {
+        public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
+        {
+            var config = context.Target as FormPostedConfig;
+            if (context.ForCreate)
+                yield return this.Field(it => it.ModuleKey).WithTitle("Klíč").WithNotNull("Klíč musí být vyplněn.")
+                    .WithValidation((f, v, t) => string.IsNullOrEmpty(v as string) || PersistableHelper.Load(new FormPostedConfig { SiteName = config?.SiteName, ModuleKey = (string)v }, false) == null, "Formulář s tímto klíčem již existuje.");
+            else
+                yield return this.Field(it => it.ModuleKey).WithTitle("Klíč").WithEditor(EditFieldType.ReadOnly);
+            yield return this.Field(it => it.MenuTitle).WithTitle("Název v menu");
+            yield return this.Field(it => it.ContentType).WithTitle("Typ obsahu").WithHideInList().WithLookupEditor(() => new LookupOptions
+            {
+                LookupType = LookupType.AutocompleteLookup,
+                OnGetData = s => Task.FromResult<System.Collections.IEnumerable>(AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+                    .SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException ex) { return ex.Types.Where(it => it != null); } })
+                    .Where(it => typeof(FormPosted).IsAssignableFrom(it) && !it.IsAbstract && (string.IsNullOrEmpty(s) || it.FullName.Contains(s, StringComparison.CurrentCultureIgnoreCase)))
+                    .OrderBy(it => it.FullName).ToList()),
+                OnGetValue = it => ((Type)it).FullName,
+                OnGetText = it => ((Type)it).FullName,
+            });
+            yield return this.Field(it => it.Repository).WithTitle("Repozitář").WithLookupEditor(() => new StringLookupOptions(
+                PersistableHelper.All(new Elvavex.Contents.Repository("*")).Select(it => it.Name).Prepend("base").ToList()) { AllowNull = false });
+            yield return this.Field(it => it.Orders).WithTitle("Řazení").WithHideInList()
+                .WithEditor("ListOrderConfigItems", new Elvavex.WebModules.Configs.ListOrderConfigItemEditParam { ModuleContentConfig = config });
+        }
+
+        public override EditableOptions GetOptions(EditableContext context)
+            => new EditableOptions { EditTitle = "Upravit formulář", CreateTitle = "Nový formulář" };
     }
 
     /// <summary>The SEO settings of the shown page.</summary>

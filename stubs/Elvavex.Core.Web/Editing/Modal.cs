@@ -116,6 +116,8 @@ namespace Elvavex.Web
     public interface IModalWindow
     {
         ModalOptions ModalOptions { get; set; }
+        /// <summary>The window's own content, shown instead of ModalOptions.Content.</summary>
+        Microsoft.AspNetCore.Components.RenderFragment Content { get; set; }
         /// <summary>Values kept with the window while it is open (e.g. the selected tab of a form).</summary>
         Dictionary<string, object> State { get; set; }
     }

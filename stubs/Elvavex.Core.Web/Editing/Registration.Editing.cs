@@ -29,6 +29,8 @@ namespace Elvavex
             services.TryAddTransient<IEditable<Message>, MessageEditable>();
             services.TryAddTransient<IEditable<FormPosted>, FormPostedEditable>();
             services.TryAddTransient<IEditable<Menu>, MenuEditable>();
+            services.TryAddTransient<IEditable<Language>, LanguageEditable>();
+            services.TryAddTransient<IEditable<Elvavex.WebModules.Configs.FormPostedConfig>, FormPostedConfigEditable>();
             services.TryAddTransient<IEditable<FrontSeo>, FrontSeoEditable>();
 
             services.AddHttpContextAccessor();

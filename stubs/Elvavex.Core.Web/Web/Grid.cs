@@ -466,7 +466,8 @@ namespace Elvavex.Web.Components
 
     /// <summary>
     /// Edit and delete buttons for each row. Edit opens the item in the editable dialog; delete
-    /// takes the item out of the list the data delegate returned. AfterAction runs after each.
+    /// takes the item out of the list the data delegate returned. A stored item (IPersistable) is
+    /// saved after the edit and removed on delete. AfterAction runs after each.
     /// </summary>
     public class DevGridActionColumn<TItem> : DevGridColumn<TItem>
     {
@@ -513,6 +514,7 @@ namespace Elvavex.Web.Components
         {
             await modalService.EditableAsync<TItem>("Upravit", null, new EditableContext(model.Item), async (b, _) =>
             {
+                if (b && model.Item is Elvavex.Persistency.IPersistable p) Elvavex.Helpers.PersistableHelper.Save(p);
                 if (b) await afterAction(model, ColumnActionType.Edit);
                 return true;
             });
@@ -525,6 +527,7 @@ namespace Elvavex.Web.Components
                 if (answer == ModalButtonType.Yes)
                 {
                     if (ParentGrid?.LoadedItems is IList list && !list.IsReadOnly && !list.IsFixedSize) list.Remove(model.Item);
+                    if (model.Item is Elvavex.Persistency.IPersistable p) Elvavex.Helpers.PersistableHelper.Remove(p);
                     await afterAction(model, ColumnActionType.Delete);
                 }
                 return true;
