@@ -27,7 +27,7 @@ namespace Elvavex.Web.Services.Editable
             yield return this.Field(it => it.DisplayName).WithTitle("Zobrazovaný název");
             yield return this.Field(it => it.Repository).WithTitle("Repozitář");
             yield return this.Field(it => it.IsOnline).WithTitle("Online");
-            if (context.ForCreate || context.Target is not Site site) yield break;
+            if (context?.Target is not Site site || context.ForCreate) yield break;
             // What the site holds, each as a list of objects: its menu items, the languages of its repository, its form modules.
             yield return itemList("Menu", "Menu", t => new MenuManager(null).GetMenuItems((Site)t).ToList(), new MultiObjectEditorOptions<Menu>
             {
