@@ -117,7 +117,7 @@ namespace Elvavex.BlazorAdmin.Tests
         }
 
         [Fact]
-        public void LookupAutocompleteSearchesAndShowsTheChosenText()
+        public void LookupAutocompleteSearchesAndTheChosenTextIsShown()
         {
             var config = new FormPostedConfig();
             var cut = render(config, field<FormPostedConfig>(config, nameof(FormPostedConfig.ContentType)));
@@ -125,6 +125,10 @@ namespace Elvavex.BlazorAdmin.Tests
             cut.Find(".dropdown-item").MouseDown();
             Assert.Equal(typeof(FormPosted).FullName, config.ContentType);
             Assert.Equal(typeof(FormPosted).FullName, cut.Find(".b-autocomplete input").GetAttribute("value"));
+
+            var f = field<FormPostedConfig>(config, nameof(FormPostedConfig.ContentType));
+            ((LookupOptions)f.CustomEditParam).LookupType = LookupType.ExpandableAutocompleteLookup;
+            Assert.Contains(typeof(FormPosted).FullName, render(config, f).Find(".custom-edit-lookup").TextContent);
         }
 
         [Theory]
