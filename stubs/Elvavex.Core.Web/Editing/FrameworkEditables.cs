@@ -240,8 +240,8 @@ namespace Elvavex.Web.Services.Editable
     {
         public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
         {
-            var config = context.Target as FormPostedConfig;
-            if (context.ForCreate)
+            var config = context?.Target as FormPostedConfig;
+            if (context?.ForCreate == true)
                 yield return this.Field(it => it.ModuleKey).WithTitle("Klíč").WithNotNull("Klíč musí být vyplněn.")
                     .WithValidation((f, v, t) => string.IsNullOrEmpty(v as string) || PersistableHelper.Load(new FormPostedConfig { SiteName = config?.SiteName, ModuleKey = (string)v }, false) == null, "Formulář s tímto klíčem již existuje.");
             else
@@ -260,7 +260,7 @@ namespace Elvavex.Web.Services.Editable
             yield return this.Field(it => it.Repository).WithTitle("Repozitář").WithLookupEditor(() => new StringLookupOptions(
                 PersistableHelper.All(new Elvavex.Contents.Repository("*")).Select(it => it.Name).Prepend("base").ToList()) { AllowNull = false });
             yield return this.Field(it => it.Orders).WithTitle("Řazení").WithHideInList()
-                .WithEditor("ListOrderConfigItems", new Elvavex.WebModules.Configs.ListOrderConfigItemEditParam { ModuleContentConfig = config });
+                .WithEditor("ListOrderConfigItems", new ListOrderConfigItemEditParam { ModuleContentConfig = config });
         }
 
         public override EditableOptions GetOptions(EditableContext context)
