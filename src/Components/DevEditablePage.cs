@@ -57,10 +57,10 @@ namespace Elvavex.BlazorAdmin.Components
             Create = (item,d) => manager.Add(preAction(item));
             Update = (item,d) => manager.Save(preAction(item));
             // An explicit SiteName takes precedence. The repository then comes from that site, not
-            // from the current state; an unknown site leaves Site null.
+            // from the current state.
             if (!string.IsNullOrEmpty(SiteName)) {
                 Site=new Site(SiteName).AsActual()!;
-                if (!string.IsNullOrEmpty(Site?.Repository))
+                if (!string.IsNullOrEmpty(Site.Repository))
                     Repository=new Repository(Site.Repository).AsActual()!;
             }else {
                 if(!string.IsNullOrEmpty(State.CurrentRepository))

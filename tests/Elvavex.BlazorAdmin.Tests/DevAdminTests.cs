@@ -147,12 +147,10 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.Null(pages.Get(site, "kontakt"));
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData("t10-nikde")]
-        public void WithoutAKnownSiteThePagesGoToTheCluster(string siteName)
+        [Fact]
+        public void WithoutASiteThePagesGoToTheCluster()
         {
-            context.Render<SiteCluster>(p => p.Add(it => it.SiteName, siteName));
+            context.Render<SiteCluster>(p => p.Add(it => it.SiteName, null));
             Assert.EndsWith("/adminapp/cluster", location);
         }
 

@@ -27,6 +27,9 @@ namespace Elvavex.BlazorAdmin.Tests
     /// </summary>
     public class AdminTestContext : BunitContext
     {
+        // Background work (progress actions, uploads) may be slow on a busy machine.
+        static AdminTestContext() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
         /// <param name="addServices">Registers a test's own services before the framework starts.</param>
         public AdminTestContext(Action<IServiceCollection> addServices = null)
         {
