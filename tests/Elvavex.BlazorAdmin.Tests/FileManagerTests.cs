@@ -150,7 +150,9 @@ namespace Elvavex.BlazorAdmin.Tests
         public void TheUploadButtonOpensThePickerAndTheChosenFilesAreSaved()
         {
             var cut = render<UserPages.FileManager>();
-            cut.Find(".upload-btn").Click();
+            // The picker's own click bubbles in a browser: nothing around it may open it again.
+            Assert.DoesNotContain(cut.Find("input[type=file]").Ancestors<IElement>(), it => it.HasAttribute("blazor:onclick"));
+            cut.Find(".upload-btn i").Click();
             var opened = context.JSInterop.Invocations["window.blazorise.fileEdit.open"].Single();
             Assert.Equal(cut.Find("input[type=file]").Id, opened.Arguments.Last());
 

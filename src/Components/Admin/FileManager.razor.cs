@@ -464,13 +464,14 @@ namespace Elvavex.BlazorAdmin.Components.Admin
 				builder.OpenElement(33, "div");
 				builder.AddAttribute(34, "class", "upload-btn");
 				builder.AddAttribute(35, "title", "Nahrát soubory");
-				builder.AddAttribute(138, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => openUpload!()));
 				builder.OpenComponent<MultiFileUploadImplementation>(36);
 				builder.AddComponentParameter(37, "OnUploaded", new Func<IFileUploadInfo, Task>(fileUpload));
 				builder.AddComponentParameter(38, "OnInit", new Func<MultifileInitArgs, Task>(args => { openUpload = args.Open; return Task.CompletedTask; }));
 				builder.CloseComponent();
 				builder.OpenComponent<Icon>(39);
 				builder.AddComponentParameter(40, "Name", IconName.FileUpload);
+				// On the icon, not the button: the picker's own click bubbles up through the button.
+				builder.AddAttribute(41, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => openUpload!()));
 				builder.CloseComponent();
 				builder.CloseElement();
 				builder.CloseElement();
