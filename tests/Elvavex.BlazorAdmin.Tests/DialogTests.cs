@@ -258,7 +258,8 @@ namespace Elvavex.BlazorAdmin.Tests
         public async Task WithAutosaveEachRealChangeIsSavedAndReported()
         {
             context.Services.GetRequiredService<EditableServiceOptions>().AutoSave = true;
-            var gadget = new Gadget { Name = "Lampa" };
+            // A stored gadget (a new one is written once, by the create step), its colour chosen.
+            var gadget = new Gadget { Name = "Lampa", Color = "red" }.Save();
             var dialogs = await edit(gadget);
             Assert.Equal(new[] { "Uložit" }, dialogs.FindAll(".modal-footer > button").Select(it => it.TextContent));
 

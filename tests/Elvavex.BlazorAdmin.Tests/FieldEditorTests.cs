@@ -139,7 +139,7 @@ namespace Elvavex.BlazorAdmin.Tests
         {
             var config = new FormPostedConfig { MenuTitle = value };
             var cut = render(config, new EditableFieldInfo(nameof(FormPostedConfig.MenuTitle))
-                .WithLookupEditor(() => new StringLookupOptions(new[] { "A", "B" }) { LookupType = LookupType.FlagsLookup }));
+                .WithLookupEditor(() => new StringLookupOptions(new[] { "A", "B" }) { LookupType = LookupType.FlagsLookup, AllowNull = true }));
             cut.FindAll("input[type=checkbox]")[index].Change(check);
             Assert.Equal(expected, config.MenuTitle);
         }
@@ -170,6 +170,20 @@ namespace Elvavex.BlazorAdmin.Tests
             var cut = render(site, f);
             cut.WaitForAssertion(() => Assert.Contains(language.Code, cut.Find(".custom-edit-multiobject tbody").TextContent));
             Assert.Contains("Nový jazyk", cut.Markup);
+        }
+
+        [Fact]
+        public void TheMenuListShowsTheLinkOfEachItem()
+        {
+            var toUrl = storedMenu("Mapa");
+            toUrl.Url = "https://mapy.example/" + toUrl.UUID;
+            var toPage = storedMenu();
+            toPage.Page = "base/kontakt-" + toPage.UUID;
+            toUrl.Save(); toPage.Save();
+            var site = new Site("base");
+            var cut = render(site, field<Site>(site, "Menu"));
+            cut.WaitForAssertion(() => Assert.Contains(toUrl.Url, cut.Find(".custom-edit-multiobject tbody").TextContent));
+            Assert.Contains(toPage.Page, cut.Find(".custom-edit-multiobject tbody").TextContent);
         }
 
         [Theory]

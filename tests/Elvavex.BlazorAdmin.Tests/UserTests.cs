@@ -43,8 +43,8 @@ namespace Elvavex.BlazorAdmin.Tests
         {
             context.Render(context.Services.GetRequiredService<IAdminService>().LayoutButtons()).Find("button").Click();
             type("UserName", "karel"); type("FullName", "Karel Novák"); type("Email", "karel@example.com"); type("Password", "karel1");
+            // The new role row is left as shown: its first role.
             modal.Find(".custom-edit-multi-lookup > button").Click();
-            modal.Find(".custom-edit-multi-lookup select").Change("WebAdmin");
             save();
             page.WaitForAssertion(() => Assert.Contains("Karel Novák", page.Markup));
             var karel = await users.FindByNameAsync("karel");
@@ -99,6 +99,7 @@ namespace Elvavex.BlazorAdmin.Tests
         [InlineData("newuser", "taken@example.com", "good12", "Zadaný e-mail je již obsazen.")]
         [InlineData("newuser", "new@", "good12", "Zadaný e-mail není platný.")]
         [InlineData("newuser", "new@example.com", "abc", "Heslo nesplňuje minimální požadavky.")]
+        [InlineData("newuser", "new@example.com", "", "Heslo nesplňuje minimální požadavky.")]
         public async Task EachBadInputBlocksTheNewUser(string name, string email, string password, string error)
         {
             await newUser("taken", "taken1");

@@ -54,7 +54,7 @@ namespace Elvavex.BlazorAdmin.Models.Auth
             yield return this.Field(it => it.Password)
                 .WithTitle("Heslo")
                 .WithEditor(EditFieldType.Password)
-                .WithValidation((f, v, t) => string.IsNullOrEmpty((string)v) || this.usermanager.PasswordValidators.All(it => it.ValidateAsync(usermanager, null, (string)v).AsyncResult().Succeeded), "Heslo nesplňuje minimální požadavky.");
+                .WithValidation((f, v, t) => string.IsNullOrEmpty((string)v) ? !context.ForCreate : this.usermanager.PasswordValidators.All(it => it.ValidateAsync(usermanager, null, (string)v).AsyncResult().Succeeded), "Heslo nesplňuje minimální požadavky.");
 
             yield return this.Field(it => it.Roles)
                 .WithMultiLookupEditor(() =>

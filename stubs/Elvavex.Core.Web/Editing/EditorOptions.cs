@@ -21,7 +21,8 @@ namespace Elvavex.Web.Components.Editable
     public class LookupOptions
     {
         public LookupType LookupType { get; set; } = LookupType.StaticData;
-        public bool AllowNull { get; set; } = true;
+        /// <summary>Whether no item may be chosen; the select shows no empty item, so it is off by default.</summary>
+        public bool AllowNull { get; set; }
         public string CheckSeparator { get; set; } = ";";
         /// <summary>Makes the value of a multi lookup property from the chosen values.</summary>
         public Func<IEnumerable<object>, object> MultiValueConverter { get; set; }
