@@ -93,6 +93,22 @@ namespace Elvavex.BlazorAdmin.Tests
         }
 
         [Fact]
+        public void WithAutosaveANewSubsiteIsCreatedOnceOnWrite()
+        {
+            service<Elvavex.Web.Services.EditableServiceOptions>().AutoSave = true;
+            sites.Add(new Site("t10-kmen"));
+            var modal = context.Render<DevModal>();
+            var cut = context.Render<Cluster>();
+
+            menu(cut, "t10-kmen", "Create a subsite");
+            foreach (var name in new[] { "t10-p", "t10-po", "t10-pob" }) modal.WaitForElement(".editable-field-Name input").Input(name);
+            modal.Find("#writechanges").Click();
+            cut.WaitForAssertion(() => Assert.Equal("t10-kmen", sites.Get("t10-pob")?.ParentName));
+            Assert.Null(sites.Get("t10-p"));
+            Assert.Null(sites.Get("t10-po"));
+        }
+
+        [Fact]
         public void TheSiteListFiltersFromThreeLettersAndEditsFromTheFirstColumn()
         {
             sites.Add(new Site("t10-jablon"));

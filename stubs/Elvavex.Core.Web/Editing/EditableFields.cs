@@ -403,6 +403,14 @@ namespace Elvavex.Web.Models
         public virtual EditableOptions GetOptions(EditableContext context)
             => new EditableOptions { EditTitle = "Upravit " + typeof(T).Name, CreateTitle = "Nový " + typeof(T).Name };
 
+        /// <summary>A create dialog never autosaves: its target is stored once, by the create step.</summary>
+        EditableOptions IEditable.GetOptions(EditableContext context)
+        {
+            var options = GetOptions(context);
+            if (context?.ForCreate == true) options.AllowAutosave = false;
+            return options;
+        }
+
         public virtual IEnumerable<IEditableAction> GetCustomActions(EditableContext context) => Enumerable.Empty<IEditableAction>();
 
         public virtual object CreateNew(EditableContext context) => Activator.CreateInstance(typeof(T));
