@@ -168,6 +168,12 @@ namespace Elvavex.BlazorAdmin.Tests
             new Label(site, null, name, "Dobrý den, {User}").Save();
             var cut = context.Render<DevLabel>(p => p.Add(it => it.Name, name).Add(it => it.FormatingParameters, new { User = "Eva" }));
             Assert.Contains("Dobrý den, Eva", cut.Markup);
+
+            // Reopened, it edits the stored template, so saving it unchanged keeps the parameter.
+            cut.Find(".dev-edit-btn").Click();
+            Assert.Equal("Dobrý den, {User}", cut.Find(".dev-html-editor").GetAttribute("value"));
+            click(cut, "Uložit");
+            Assert.Equal("Dobrý den, {User}", new Label(site, null, name, null).AsActual(false).Value);
         }
 
         [Theory]

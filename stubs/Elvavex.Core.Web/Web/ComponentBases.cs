@@ -249,7 +249,8 @@ namespace Elvavex.Web.Components.Front
 
         protected void startEdit()
         {
-            editText = Current == null ? Value : getText(Current);
+            // A label is edited as stored, not as its text formatted with the parameters.
+            editText = Current == null ? Value : Current is Label label ? label.Value : getText(Current);
             editing = true;
         }
 
