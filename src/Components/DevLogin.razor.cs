@@ -67,7 +67,7 @@ public class DevLogin : ComponentBase
             body.OpenElement(15, "form");
             body.AddAttribute(16, "id", "logoutForm");
             body.AddAttribute(17, "method", "post");
-            body.AddAttribute(18, "action", "/logout?redirect=" + navManager.Uri);
+            body.AddAttribute(18, "action", "/logout?redirect=" + Uri.EscapeDataString(navManager.Uri));
             body.OpenElement(19, "input");
             body.AddAttribute(20, "type", "hidden");
             body.AddAttribute(21, "value", ComponentHelper.HtmlRaw(this, LogoutRedirectUrl));
@@ -96,7 +96,7 @@ public class DevLogin : ComponentBase
             body.OpenElement(31, "form");
             body.AddAttribute(32, "id", "loginForm");
             body.AddAttribute(33, "method", "post");
-            body.AddAttribute(34, "action", "/post-login?redirect=" + navManager.Uri);
+            body.AddAttribute(34, "action", "/post-login?redirect=" + Uri.EscapeDataString(navManager.Uri));
             body.OpenElement(35, "input");
             body.AddAttribute(36, "type", "hidden");
             body.AddAttribute(37, "value", ComponentHelper.HtmlRaw(this, SuccessRedirectUrl));

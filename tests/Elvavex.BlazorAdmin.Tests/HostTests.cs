@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.RegularExpressions;
 using Elvavex.Web.Helpers;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Identity;
@@ -62,6 +63,21 @@ namespace Elvavex.BlazorAdmin.Tests
             var response = await signIn(browser, userName, password);
             Assert.Equal("/admin?loginError=1", response.Headers.Location.OriginalString);
             Assert.Contains("Chyba přihlášení!", await getPage(browser, "/admin?loginError=1"));
+        }
+
+        [Fact]
+        public async Task SigningInFromAnAddressWithAQueryComesBackToTheWholeAddress()
+        {
+            var browser = host.CreateBrowser();
+            var address = "http://localhost/admin/popup-file-manager?field=img1&CKEditorFuncNum=7";
+            var action = Regex.Match(await getPage(browser, address), "id=\"loginForm\"[^>]*action=\"([^\"]*)\"").Groups[1].Value;
+            async Task<string> post(string password) => (await browser.PostAsync(action, new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["username"] = "admin", ["password"] = password, ["redirect"] = ""
+            }))).Headers.Location.OriginalString;
+
+            Assert.Equal(address + "&loginError=1", await post("wrong"));
+            Assert.Equal(address, await post("admin123"));
         }
 
         [Fact]
