@@ -459,6 +459,8 @@ namespace Elvavex.Web.Components
 
         public override RenderFragment RenderCell(object item)
         {
+            if (ColumnTemplate == null && Field?.DisplayTemplate != null)
+                return builder => builder.AddContent(0, (MarkupString)Field.FormatTemplate(item, Field.DisplayTemplate));
             if (ColumnTemplate != null || Field == null || Property != null) return base.RenderCell(item);
             return builder => builder.AddContent(0, FormatValue(Field.GetValue<object>(item)));
         }
