@@ -179,9 +179,15 @@ namespace Elvavex.BlazorAdmin.Components
             // before the action finishes.
             new Task(() =>
             {
-                // If the action throws, StopProgressAction is never dispatched and the progress
-                // stays shown.
-                action.Invoke();
+                // If the action throws, the error is shown and the progress stops all the same.
+                try
+                {
+                    action.Invoke();
+                }
+                catch (Exception ex)
+                {
+                    InvokeAsync(() => modalService.ShowExceptionAsync(ex));
+                }
                 progressStore.Dispatch(new StopProgressAction(null));
                 // StateHasChanged must be marshalled through InvokeAsync because this runs outside
                 // the renderer's synchronisation context.
@@ -198,8 +204,8 @@ namespace Elvavex.BlazorAdmin.Components
             {
                 manager.Offline(Item);
                 // Item is replaced with a fresh copy loaded by its full name so the node shows the
-                // stored state after the change.
-                Item = new Site(Item.FullName).AsActual<Site>(false);
+                // stored state after the change; on the renderer's context, which reads it.
+                InvokeAsync(() => Item = new Site(Item.FullName).AsActual<Site>(false));
             });
         }
 
@@ -208,7 +214,7 @@ namespace Elvavex.BlazorAdmin.Components
             menuAsyncWithProgress("Taking site online...", () =>
             {
                 manager.Online(Item);
-                Item = new Site(Item.FullName).AsActual<Site>(false);
+                InvokeAsync(() => Item = new Site(Item.FullName).AsActual<Site>(false));
             });
         }
 

@@ -185,10 +185,17 @@ namespace Elvavex.BlazorAdmin.Components
                 Undetermined = true
             });
             // Runs on the thread pool and is not awaited; the menu handler returns right away. If
-            // the action throws, StopProgressAction is not dispatched.
+            // the action throws, the error is shown and the progress stops all the same.
             Task t = new Task(() =>
             {
-                action();
+                try
+                {
+                    action();
+                }
+                catch (Exception ex)
+                {
+                    InvokeAsync(() => modalService.ShowExceptionAsync(ex));
+                }
                 progressStore.Dispatch(new StopProgressAction(null));
                 // The task runs off the renderer's dispatcher, so the re-render has to go through
                 // InvokeAsync.
@@ -205,8 +212,8 @@ namespace Elvavex.BlazorAdmin.Components
             {
                 manager.Unpublish(Item);
                 // Reloads the page so IsPublished, and with it the menu choice and the unpublished
-                // class, reflects the stored state.
-                Item = new Page(Site, Item.FullName).AsActual<Page>(false);
+                // class, reflects the stored state; on the renderer's context, which reads it.
+                InvokeAsync(() => Item = new Page(Site, Item.FullName).AsActual<Page>(false));
             });
         }
         protected void publish()
@@ -214,7 +221,7 @@ namespace Elvavex.BlazorAdmin.Components
             menuAsyncWithProgress("Publishing page...", () =>
             {
                 manager.Publish(Item);
-                Item = new Page(Site, Item.FullName).AsActual<Page>(false);
+                InvokeAsync(() => Item = new Page(Site, Item.FullName).AsActual<Page>(false));
             });
         }
         protected async Task delete()

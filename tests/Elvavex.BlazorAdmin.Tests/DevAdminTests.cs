@@ -1,6 +1,7 @@
 using System.Net;
 using AngleSharp.Dom;
 using Bunit;
+using Elvavex.BlazorAdmin.Areas.UserAdmin.Pages;
 using Elvavex.BlazorAdmin.Components;
 using Elvavex.BlazorAdmin.Pages;
 using Elvavex.BlazorAdmin.Pages.Sites;
@@ -10,6 +11,7 @@ using Elvavex.Sites;
 using Elvavex.SysAdmin.Models;
 using Elvavex.Web;
 using Elvavex.Web.Models;
+using Elvavex.Web.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -61,7 +63,7 @@ namespace Elvavex.BlazorAdmin.Tests
             cut.WaitForAssertion(() => Assert.Equal(4, seen.Count));
 
             node(cut, "t10-sad").QuerySelector("a[title=t10-sad]").Click();
-            Assert.Equal("t10-sad", service<IStateStore<AppState>>().State.CurrentSite);
+            cut.WaitForAssertion(() => Assert.Equal("t10-sad", service<IStateStore<AppState>>().State.CurrentSite));
             Assert.EndsWith("/adminapp/sitecluster", location);
         }
 
@@ -90,6 +92,30 @@ namespace Elvavex.BlazorAdmin.Tests
             modal.WaitForElement("#yes").Click();
             cut.WaitForAssertion(() => Assert.Empty(cut.FindAll("[title=t10-vetev]")));
             Assert.Null(sites.Get("t10-vetev"));
+        }
+
+        [Fact]
+        public void AnActionThatFailsShowsItsErrorAndStopsTheProgressOfTheSiteAndOfThePage()
+        {
+            sites.Add(new Site("t10-pole"));
+            var site = new Site("t10-louka");
+            sites.Add(site);
+            service<IPageManager>().Add(new Page(site, "trava"));
+            var progress = service<IStateStore<ProgressState>>();
+            var modal = context.Render<DevModal>();
+            var cluster = context.Render<Cluster>();
+            var pages = context.Render<SiteCluster>(p => p.Add(it => it.SiteName, "t10-louka"));
+
+            // Removed meanwhile, by another admin.
+            sites.Remove(new Site("t10-pole"));
+            menu(cluster, "t10-pole", "Take offline");
+            modal.WaitForAssertion(() => Assert.Contains("t10-pole' does not exist", modal.Find(".toast-body").TextContent));
+            cluster.WaitForAssertion(() => Assert.False(progress.State.IsProgress));
+
+            service<IPageManager>().Remove(new Page(site, "trava"));
+            menu(pages, "trava", "Publish");
+            modal.WaitForAssertion(() => Assert.Contains("does not exist", modal.FindAll(".toast-body").Last().TextContent));
+            pages.WaitForAssertion(() => Assert.False(progress.State.IsProgress));
         }
 
         [Fact]
@@ -208,6 +234,21 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.Equal("Log", cut.Find("a.item-key-log[href='/adminapp/log']").TextContent);
             Assert.Contains("Nápověda", cut.Find("a.item-key-help[href='/adminapp/help']").TextContent);
             Assert.NotNull(cut.Find(".show-last-progress"));
+        }
+
+        [Fact]
+        public void ACustomPageTakesItsHeadButtonsAlongAndAnUnknownKeyShowsNone()
+        {
+            using var pages = new AdminTestContext(s => s.AddKeyedScoped<IAdminPageService, SampleAdminPageService>("sample"));
+            var admin = pages.Services.GetRequiredService<IAdminService>();
+            pages.Render<CustomPage>(p => p.Add(it => it.ImplementationKey, "sample"));
+            Assert.NotNull(admin.LayoutButtons?.Invoke());
+            pages.Renderer.DisposeComponents();
+            Assert.Null(admin.LayoutButtons);
+
+            admin.LayoutButtons = () => b => b.AddContent(0, "Přidat");
+            pages.Render<CustomPage>(p => p.Add(it => it.ImplementationKey, "nic"));
+            Assert.Null(admin.LayoutButtons);
         }
 
         public void Dispose() => context.Dispose();

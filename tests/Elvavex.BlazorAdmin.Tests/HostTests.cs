@@ -35,6 +35,10 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.Contains("components-reconnect-hide", page);
 
             Assert.Contains("Stránka nebyla nalezena.", await browser.GetStringAsync("/admin/no-such-page"));
+
+            var custom = await getPage(browser, "/admin/page/sample");
+            Assert.Contains("Přihlášení", custom);
+            Assert.DoesNotContain("Ukázková stránka", custom);
         }
 
         [Fact]

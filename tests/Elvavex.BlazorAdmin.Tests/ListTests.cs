@@ -173,6 +173,31 @@ namespace Elvavex.BlazorAdmin.Tests
         }
 
         [Fact]
+        public void AListFieldShownAsTextIsALinkThatOpensItsItem()
+        {
+            var site = unique("site");
+            new Elvavex.Sites.Site(site).Save();
+            new Message { SiteName = site, Recipients = "jana@example.com" }.Save();
+            var page = context.Render<PersistableListPage<Message>>(p => p
+                .Add(it => it.SiteName, site)
+                .Add(it => it.Editable, new RecipientsAsText())
+                .Add(it => it.Columns, (RenderFragment<IPersistableListPage>)(list => list.EditableListFields())));
+            page.WaitForAssertion(() => Assert.Equal("jana@example.com", page.Find("tbody td a").TextContent));
+            page.Find("tbody td a").Click();
+            Assert.Equal("jana@example.com", modal.Find(".editable-field-Recipients input").GetAttribute("value"));
+        }
+
+        class RecipientsAsText : EditableBase<Message>
+        {
+            public override IEnumerable<EditableFieldInfo> GetFields(EditableContext context)
+            {
+                var recipients = Field(it => it.Recipients).WithTitle("Komu");
+                recipients.GridFieldType = GridFieldType.String;
+                yield return recipients;
+            }
+        }
+
+        [Fact]
         public void PersistablesAreSortedAndPaged()
         {
             var site = unique("site");

@@ -90,7 +90,7 @@ public class ContentPersistableListPage<T> : PersistableListPage<T> where T : Co
     protected override Task<IEnumerable<T>> getGridData(GetDataContext<T> context)
     {
         // A custom OnGetData in the page options replaces the base query completely.
-        if (PageAdminOptions.OnGetData != null) return PageAdminOptions.OnGetData(gridService, grid, context);
+        if (PageAdminOptions?.OnGetData != null) return PageAdminOptions.OnGetData(gridService, grid, context);
         return base.getGridData(context);
     }
 

@@ -28,8 +28,8 @@ namespace Elvavex.BlazorAdmin.Components.Admin
        {
         if(dirs==null)
          dirs=((DirectoryInfo) new DirectoryInfo(Path)).GetDirectories().Select(it=>new ManagedDir(this,it)).ToList();
+        return dirs;
        }
-       return dirs;
      }
     }
     
@@ -48,8 +48,8 @@ namespace Elvavex.BlazorAdmin.Components.Admin
        {
         if(files==null)
          files=((DirectoryInfo) new DirectoryInfo(Path)).GetFiles().Select(it=>new ManagedFile(this,it)).ToList();   
+        return files;
       }
-       return files;
      }
     }    
     public bool HasFiles{

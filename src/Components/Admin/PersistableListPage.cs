@@ -297,7 +297,12 @@ public class PersistableListPage<T> : ComponentBase, IPersistableListPage where 
             else {
                 switch (f.GridFieldType) {
                 case Elvavex.Web.Models.GridFieldType.String:
-                    builder2.AddContent(0,LinkColumn<D>(property, f.Title));
+                    // The cell is a link that opens the item, as in LinkColumn.
+                    builder2.OpenElement(3, "a");
+                    builder2.AddAttribute(4, "href", "javascript:void(0)");
+                    builder2.AddAttribute(5, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => EditItem<D>(context.Item)));
+                    builder2.AddContent(6, getPropertyValue<D>(context.Item, property, null));
+                    builder2.CloseElement();
                     break;
                 default:
                     builder2.OpenElement(1, "span");

@@ -5,6 +5,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.JSInterop;
 
+using Elvavex.Web;
 using Elvavex.Web.Components;
 using Elvavex.Contents;
 using Elvavex.Config;
@@ -18,10 +19,11 @@ namespace Elvavex.BlazorAdmin.Areas.UserAdmin.Pages;
 /// Hosts a pluggable admin page registered under ImplementationKey. The catch-all route passes the
 /// rest of the path in Param.
 /// </summary>
+[AdminAuthorize]
 [Route("/admin/sitepage/{SiteName}/{ImplementationKey}")]
 [Route("/admin/page/{ImplementationKey}")]
 [Route("/admin/page/{ImplementationKey}/{*param}")]
-public class CustomPage : ComponentBase
+public class CustomPage : ComponentBase, IDisposable
 {
     [Parameter]
     public string SiteName { get; set; }
@@ -39,6 +41,7 @@ public class CustomPage : ComponentBase
     AdminPageService adminPageService { get; set; } = null;
 
     IAdminPageService pageService;
+    Func<RenderFragment> buttons;
 
     public override async Task SetParametersAsync(ParameterView parameters)
     {
@@ -51,12 +54,14 @@ public class CustomPage : ComponentBase
         {
             // The lambda reads pageService when called, so the head buttons follow the service
             // this page resolved last.
-            layoutService.LayoutButtons = () => pageService?.Head;
+            layoutService.LayoutButtons = buttons = () => pageService?.Head;
 
             // For example, "a//b/" becomes ["a", "b"]. A missing or blank Param gives an empty
             // array.
             pageService.RequestParameters = string.IsNullOrWhiteSpace(Param) ? [] : Param.Split('/', StringSplitOptions.RemoveEmptyEntries);
         }
+        // An unknown key shows no head buttons, not those of the page before.
+        else layoutService.LayoutButtons = null;
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -77,6 +82,14 @@ public class CustomPage : ComponentBase
             builder.CloseElement();
             builder.AddContent(6, pageService.Body);
         }
+    }
+
+    /// <summary>
+    /// Leaving for a page that sets no head buttons of its own takes this page's buttons away.
+    /// </summary>
+    public void Dispose()
+    {
+        if (layoutService.LayoutButtons == buttons) layoutService.LayoutButtons = null;
     }
 
 }

@@ -118,7 +118,8 @@ namespace Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Auth
             if(!string.IsNullOrEmpty(u.Password))
             {
                 // AddPasswordAsync fails for a user who already has a password, so any existing
-                // one is removed first.
+                // one is removed first, and put back below when the new one is refused.
+                var oldPasswordHash = user.PasswordHash;
                 if (await userManager.HasPasswordAsync(user))
                 {
                     var r = await userManager.RemovePasswordAsync(user);
@@ -135,6 +136,8 @@ namespace Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Auth
                 var r1 = await userManager.AddPasswordAsync(user,u.Password);
                 if (!r1.Succeeded)
                 {
+                    user.PasswordHash = oldPasswordHash;
+                    await userManager.UpdateAsync(user);
                     await modalService.ShowMessageAsync(MessageLevel.Error,
                         $"Nebylo možné Nastavit heslo: {r1.Errors.Select(it => $"{it.Code} {it.Description}").Join(";")}");
                     return false;

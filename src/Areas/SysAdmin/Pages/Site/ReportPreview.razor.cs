@@ -50,6 +50,8 @@ namespace Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Site
                 var item = reportManager.Get(ReportUUID, SiteName);
 
                 previewHtml = await reportManager.GetAsHtml(item, null, true);
+                // The base call has rendered already, before the HTML was loaded.
+                StateHasChanged();
             }
         }
     }
