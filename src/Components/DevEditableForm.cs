@@ -158,6 +158,7 @@ namespace Elvavex.BlazorAdmin.Components {
             __builder.CloseElement();
         }
         Validations validations;
+        Func<Task<bool>> validateAll;
         private string selectedTab;
         protected override async Task OnParametersSetAsync()
         {
@@ -178,9 +179,10 @@ namespace Elvavex.BlazorAdmin.Components {
             }
             // The previous handler is captured before the replacement so it can be chained instead
             // of overwritten. Field validation runs first, and the custom handler runs only if
-            // that passes.
+            // that passes. A context that already has this form's handler is not wrapped again.
+            if (validateAll != null && EditableContext.OnValidate == validateAll) return;
             var customValidation = EditableContext.OnValidate;
-            EditableContext.OnValidate = async () => {
+            EditableContext.OnValidate = validateAll = async () => {
                 var result = validations.ValidateAll();
                 if (result)
                 {
@@ -211,7 +213,7 @@ namespace Elvavex.BlazorAdmin.Components {
                 try
                 {
                     // One slot, so saves from change events that overlap run one after another.
-                    semaphore.Wait();
+                    await semaphore.WaitAsync();
 
                     // Targets that are not IPersistable are changed only in memory, with no save
                     // and no message.

@@ -207,8 +207,14 @@ public class ModalBase : ComponentBase, IDisposable, Elvavex.Web.IModalImplement
             messageCloseTimer.Elapsed += async (object? sender, System.Timers.ElapsedEventArgs a) =>
             {
                 messageCloseTimer.Stop();
-                message = null;
-                await InvokeAsync(StateHasChanged);
+                // Cleared on the renderer's context; a message that came meanwhile has started the
+                // timer again and stays.
+                await InvokeAsync(() =>
+                {
+                    if (messageCloseTimer.Enabled) return;
+                    message = null;
+                    StateHasChanged();
+                });
             };
         }
         messageCloseTimer.Start();
@@ -235,6 +241,7 @@ public class ModalBase : ComponentBase, IDisposable, Elvavex.Web.IModalImplement
 
     protected virtual void Dispose(bool disposing)
     {
+        if (disposing) messageCloseTimer?.Dispose();
     }
 
     public void Dispose()

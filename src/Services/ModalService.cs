@@ -328,7 +328,7 @@ namespace Elvavex.BlazorAdmin.Services
 
         /// <summary>
         /// For the memo edit type keys are left to the input itself; other edit types map Enter to
-        /// the first ok/yes button and Esc to the first cancel/no button. If no such button exists,
+        /// the first ok/yes button and Escape to the first cancel/no button. If no such button exists,
         /// FirstOrDefault yields a default entry and its Value is dereferenced.
         /// </summary>
         async Task onInputKeyPress(KeyboardEventArgs e, ModalOptions opts)
@@ -340,7 +340,7 @@ namespace Elvavex.BlazorAdmin.Services
                 default:
                     if (e.Key == "Enter")
                         await CloseAsync((ModalButtonType)opts.Buttons.FirstOrDefault(it => it.Key == "ok" || it.Key == "yes").Value.Type);
-                    if (e.Key == "Esc")
+                    if (e.Key == "Escape")
                         await CloseAsync((ModalButtonType)opts.Buttons.FirstOrDefault(it => it.Key == "cancel" || it.Key == "no").Value.Type);
                     break;
             }

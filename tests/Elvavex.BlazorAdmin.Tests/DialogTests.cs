@@ -119,7 +119,7 @@ namespace Elvavex.BlazorAdmin.Tests
 
         [Theory]
         [InlineData("Enter", ModalButtonType.Ok, 0)]
-        [InlineData("Esc", ModalButtonType.Cancel, 0)]
+        [InlineData("Escape", ModalButtonType.Cancel, 0)]
         [InlineData("a", null, 1)]
         public async Task InTheInputDialogEnterActsAsOkAndEscAsCancel(string key, ModalButtonType? expected, int left)
         {
@@ -128,7 +128,7 @@ namespace Elvavex.BlazorAdmin.Tests
             await dialogs.InvokeAsync(() => modals.ShowInputAsync<string>("Heslo", null, (b, v) => { pressed = b; return Task.CompletedTask; },
                 o => { o.EditType = ModalEditType.Password; return Task.FromResult<string>(null); }));
             dialogs.Find("input[type=password]").Input("tajné");
-            dialogs.Find("input[type=password]").KeyPress(new KeyboardEventArgs { Key = key });
+            dialogs.Find("input[type=password]").KeyDown(new KeyboardEventArgs { Key = key });
             Assert.Equal(expected, pressed);
             Assert.Equal(left, dialogs.FindAll(".modal").Count);
         }
@@ -302,6 +302,11 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.Contains("editable-field-Price", field.Markup);
             field.Find("input").Change("20");
             Assert.Equal(20m, gadget.Price);
+
+            var other = new Gadget { Price = 3m };
+            field.Render(p => p.Add(it => it.Target, other));
+            field.Find("input").Change("4");
+            Assert.Equal((20m, 4m), (gadget.Price, other.Price));
         }
 
         public void Dispose() => context.Dispose();

@@ -135,13 +135,24 @@ namespace Elvavex.BlazorAdmin.Tests
         [InlineData(";A;", 1, true, ";A;B;")]
         [InlineData(";A;B;", 0, false, ";B;")]
         [InlineData(null, 0, true, ";A;")]
+        [InlineData(";AB;", 0, true, ";AB;A;")]
+        [InlineData(";AB;A;", 0, false, ";AB;")]
         public void LookupFlagsAreJoinedBySeparators(string value, int index, bool check, string expected)
         {
             var config = new FormPostedConfig { MenuTitle = value };
             var cut = render(config, new EditableFieldInfo(nameof(FormPostedConfig.MenuTitle))
-                .WithLookupEditor(() => new StringLookupOptions(new[] { "A", "B" }) { LookupType = LookupType.FlagsLookup, AllowNull = true }));
+                .WithLookupEditor(() => new StringLookupOptions(new[] { "A", "B", "AB" }) { LookupType = LookupType.FlagsLookup, AllowNull = true }));
             cut.FindAll("input[type=checkbox]")[index].Change(check);
             Assert.Equal(expected, config.MenuTitle);
+        }
+
+        [Fact]
+        public void LookupFlagsFollowANewTarget()
+        {
+            var cut = render(new FormPostedConfig { MenuTitle = ";A;" }, new EditableFieldInfo(nameof(FormPostedConfig.MenuTitle))
+                .WithLookupEditor(() => new StringLookupOptions(new[] { "A", "B" }) { LookupType = LookupType.FlagsLookup, AllowNull = true }));
+            cut.Render(p => p.Add(x => x.EditableContext, new EditableContext(new FormPostedConfig { MenuTitle = ";B;" })));
+            Assert.Equal(new[] { false, true }, cut.FindAll("input[type=checkbox]").Select(it => it.HasAttribute("checked")));
         }
 
         [Fact]

@@ -136,6 +136,7 @@ namespace Elvavex.BlazorAdmin.Tests
         [InlineData("<p>Home</p>", "Home")]
         [InlineData("<P>Home</P>", "Home")]
         [InlineData("Home <b>1</b>", "Home <b>1</b>")]
+        [InlineData(null, null)]
         public void ThePageTitleLosesOneWrappingParagraph(string text, string title)
         {
             var cut = context.Render<DevPageTitle>();
@@ -235,6 +236,14 @@ namespace Elvavex.BlazorAdmin.Tests
             cut.FindAll(".remove-line-icon")[1].Click();
             answer("Ano");
             Assert.Equal(new[] { "A2" }, storedTitles());
+        }
+
+        [Fact]
+        public void AnItemEditorWithoutAnItemOffersOnlyTheAdd()
+        {
+            var cut = context.Render<DevPageItemEditor>(p => p.Add(it => it.Page, page));
+            Assert.NotNull(cut.Find(".add-line-icon"));
+            Assert.Empty(cut.FindAll(".edit-btn, .remove-line-icon"));
         }
 
         [Theory]

@@ -25,8 +25,8 @@ public class EditableField<TItem> : EditableFieldBase
 						  .FirstOrDefault(it => it.Name == Elvavex.Helpers.ReflectionHelper.GetPropertyName<TItem, object>(Property));
 
 		Editable = editable;
-		// Kept from a previous render if already set.
-		EditableContext ??= new EditableContext(Target);
+		// Kept from a previous render while it still wraps Target.
+		if (EditableContext == null || !ReferenceEquals(EditableContext.Target, Target)) EditableContext = new EditableContext(Target);
 		await base.OnParametersSetAsync();
 	}
 }

@@ -496,7 +496,7 @@ namespace Elvavex.BlazorAdmin.Components.Editable
                         // type instead of throwing.
                         __builder2.OpenComponent<Alert>(107);
                         __builder2.AddComponentParameter(108, "Color", Color.Danger);
-                        __builder2.AddComponentParameter(109, "IsShow", "true");
+                        __builder2.AddComponentParameter(109, "IsShow", true);
                         __builder2.AddAttribute(110, "ChildContent", (RenderFragment)(__builder3 => __builder3.AddContent(111, $"Editor {Field.EditFieldType} is not implemented")));
                         __builder2.CloseComponent();
                         break;

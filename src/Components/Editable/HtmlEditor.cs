@@ -77,7 +77,16 @@ public class HtmlEditor : EditableContentComponentBase
     }
 
     /// <summary>
-    /// The first change only loads the stored value into the editor and writes nothing back. Every
+    /// The stored value is loaded into the editor once it has rendered, before anything is typed.
+    /// </summary>
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        await base.OnAfterRenderAsync(firstRender);
+        if (firstRender) await htmlChange();
+    }
+
+    /// <summary>
+    /// The first call only loads the stored value into the editor and writes nothing back. Every
     /// later change reads the editor's HTML and stores it through setValue, so edits are saved on
     /// each content change.
     /// </summary>

@@ -84,6 +84,8 @@ namespace Elvavex.BlazorAdmin.Components.Editable
             options = GetControlParam<LookupOptions>();
             // Falls back to the bound field's name when no PropertyName is passed.
             PropertyName = PropertyName ?? Field.Name;
+            // The checked flags are read again from the value that may have changed.
+            values = null;
             await refreshData();
         }
         string[] values = null;
@@ -139,12 +141,14 @@ namespace Elvavex.BlazorAdmin.Components.Editable
         protected async Task setFlag(bool selected, string flag)
         {
             string value = getValue<string>() ?? "";
-            // The value is kept wrapped in separators. With ";", selecting B on ";A;" gives
-            // ";A;;B;", which collapses to ";A;B;". Clearing A then gives ";;B;", which collapses
-            // to ";B;".
-            if (!selected && value.Contains(flag)) value = value.Replace(flag, "");
-            if (selected && !value.Contains(flag)) value += options.CheckSeparator + flag + options.CheckSeparator;
+            // The value is kept wrapped in separators, and a flag is found with its separators, so
+            // "A" is not found inside ";AB;". With ";", selecting B on ";A;" gives ";A;;B;", which
+            // collapses to ";A;B;". Clearing A then gives ";B;".
+            var wrapped = options.CheckSeparator + flag + options.CheckSeparator;
+            if (!selected && value.Contains(wrapped)) value = value.Replace(wrapped, options.CheckSeparator);
+            if (selected && !value.Contains(wrapped)) value += wrapped;
             await setValue(value.Replace(options.CheckSeparator + options.CheckSeparator, options.CheckSeparator));
+            values = null;
         }
 
         protected override T getNonFieldValue<T>()

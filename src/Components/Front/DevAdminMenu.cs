@@ -215,7 +215,7 @@ public class DevAdminMenu : FrontComponentBase
             // Only the UUIDs, schema and repository are kept, because the content and setter
             // objects are not meant to travel through the JSON state.
             model = new AdminMenuModel() { FrontSeo = seo?.Clone() ?? FrontSeo.Create(null, page), SeoUUID = seo?.SeoContent?.UUID, Repository = seo?.SeoContent?.Repository };
-            if (seo.SetterModel is ContentBase)
+            if (seo?.SetterModel is ContentBase)
             {
                 model.SetterSchema = ((ContentBase)seo.SetterModel).SchemaName;
                 model.SetterUUID = ((ContentBase)seo.SetterModel).UUID;

@@ -74,10 +74,12 @@ namespace Elvavex.BlazorAdmin.Components.Front
         public override async Task SetParametersAsync(ParameterView parameters)
         {
             await base.SetParametersAsync(parameters);
-            if (ItemService == null && PageItem != null)
+            // A service looked up for an earlier item is looked up again for the current one.
+            if (PageItem != null && (ItemService == null || !parameters.TryGetValue<IPageItemService>(nameof(ItemService), out _)))
                 ItemService = Environment.GetService<IPageItemKeyService>(PageItem.TypeName);
 
-            serviceContent = ItemService!.RenderComponent()();
+            // Without an item and a service there is no content to show.
+            serviceContent = ItemService?.RenderComponent()();
         }
 
         /// <summary>

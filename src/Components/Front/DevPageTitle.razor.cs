@@ -25,7 +25,7 @@ public partial class DevPageTitle : FrontHtmlEditorSitePersistable<Page>
     {
         // Strips one wrapping paragraph, ignoring case: "<p>Home</p>" becomes "Home" (3 characters
         // off the front, 4 off the end).
-        if (text.ToLower().StartsWith("<p>") && text.ToLower().EndsWith("</p>")) text = text.Substring(3, text.Length - 7);
+        if (text?.ToLower().StartsWith("<p>") == true && text.ToLower().EndsWith("</p>")) text = text.Substring(3, text.Length - 7);
         item.PageTitle = text;
         persistableService.Save(item);
         return Task.CompletedTask;

@@ -64,8 +64,8 @@ namespace Elvavex.BlazorAdmin.Components.Modals
         public async Task AddMessage(string message, MessageLevel level = MessageLevel.INFO)
         {
             // InvokeAsync allows this to be called from outside the renderer's context, e.g.
-            // during a long action.
-            addToLog(message,level);
+            // during a long action; the log is changed there too, not while it is rendered.
+            await InvokeAsync(() => addToLog(message,level));
             await InvokeAsync(StateHasChanged);
         }
 
@@ -111,7 +111,7 @@ namespace Elvavex.BlazorAdmin.Components.Modals
         public async Task Finish(string? message = null)
         {
             // A null or empty message only marks the action as finished and adds no log line.
-            if (!string.IsNullOrEmpty(message)) addToLog(message, MessageLevel.INFO);
+            if (!string.IsNullOrEmpty(message)) await InvokeAsync(() => addToLog(message, MessageLevel.INFO));
             Status.Finished = true;
             await InvokeAsync(StateHasChanged);
         }

@@ -10,7 +10,7 @@ public enum RichTextEditAction { Bold, Italic, Size, List }
 
 public class RichTextEdit : BaseComponent
 {
-    /// <summary>Raised once the editor is ready and after every edit; read the content with GetHtmlAsync.</summary>
+    /// <summary>Raised after every edit; read the content with GetHtmlAsync.</summary>
     [Parameter] public EventCallback ContentChanged { get; set; }
     [Parameter] public RenderFragment Toolbar { get; set; }
     /// <summary>Accepted as callers pass it; the textarea's content comes from SetHtmlAsync and from typing.</summary>
@@ -26,11 +26,6 @@ public class RichTextEdit : BaseComponent
     {
         html = value ?? "";
         return InvokeAsync(StateHasChanged);
-    }
-
-    protected override async Task OnAfterRenderAsync(bool firstRender)
-    {
-        if (firstRender) await ContentChanged.InvokeAsync();
     }
 
     private async Task onInput(ChangeEventArgs e)
