@@ -91,6 +91,8 @@ namespace Elvavex.BlazorAdmin.Tests
 
             var alone = context.Render<ReportPreview>(p => p.Add(it => it.SiteName, "base").Add(it => it.ReportUUID, key));
             Assert.Equal("leden", alone.Find(".report-preview tbody td").TextContent);
+            alone.Render(p => p.Add(it => it.ReportUUID, unique("gone")));
+            Assert.Empty(alone.Find(".report-preview").InnerHtml);
         }
 
         [Fact]

@@ -49,7 +49,8 @@ namespace Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Site
             {
                 var item = reportManager.Get(ReportUUID, SiteName);
 
-                previewHtml = await reportManager.GetAsHtml(item, null, true);
+                // A report that does not exist (any more) shows an empty preview.
+                previewHtml = item == null ? null : await reportManager.GetAsHtml(item, null, true);
                 // The base call has rendered already, before the HTML was loaded.
                 StateHasChanged();
             }
