@@ -17,7 +17,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>D1, D2, D5: the dev admin's site and page trees, lists and layout, with the dialogs of DevModal.</summary>
+    /// <summary>The dev admin's site and page trees, lists and layout, with the dialogs of DevModal.</summary>
     public class DevAdminTests : IDisposable
     {
         readonly AdminTestContext context = new();
@@ -254,7 +254,7 @@ namespace Elvavex.BlazorAdmin.Tests
         public void Dispose() => context.Dispose();
     }
 
-    /// <summary>D4, D5, S5, A8, A9: the pages as the host serves them to a signed-in system admin.</summary>
+    /// <summary>The pages as the host serves them to a signed-in system admin.</summary>
     public class DevAdminPagesTests : IClassFixture<HostFactory>
     {
         readonly HostFactory host;

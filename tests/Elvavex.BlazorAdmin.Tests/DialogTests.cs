@@ -15,7 +15,7 @@ using Microsoft.Extensions.Logging;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>M1, M2, D3: the dialogs of the modal service shown by DevModal, the editable dialog and its form.</summary>
+    /// <summary>The dialogs of the modal service shown by DevModal, the editable dialog and its form.</summary>
     public class DialogTests : IDisposable
     {
         readonly LogCapture log = new();

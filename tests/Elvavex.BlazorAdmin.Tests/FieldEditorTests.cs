@@ -17,7 +17,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>M3: the field editors as the edit form finds them (EditableFieldBase, the editable service, [EditableControl]).</summary>
+    /// <summary>The field editors as the edit form finds them (EditableFieldBase, the editable service, [EditableControl]).</summary>
     public class FieldEditorTests : IDisposable
     {
         readonly AdminTestContext context = new();

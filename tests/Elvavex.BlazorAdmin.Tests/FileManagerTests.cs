@@ -12,7 +12,7 @@ using UserPages = Elvavex.BlazorAdmin.Areas.UserAdmin.Pages;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>A5, A6: the file manager on the Media folder of the data folder, with the dialogs host beside it.</summary>
+    /// <summary>The file manager on the Media folder of the data folder, with the dialogs host beside it.</summary>
     public class FileManagerTests : IDisposable
     {
         readonly AdminTestContext context = new();

@@ -20,7 +20,7 @@ using Microsoft.AspNetCore.Identity;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>F1-F4: the front components of the public page, signed in as an admin unless said otherwise.</summary>
+    /// <summary>The front components of the public page, signed in as an admin unless said otherwise.</summary>
     public class FrontTests : IDisposable
     {
         readonly AdminTestContext context = new();
@@ -55,7 +55,6 @@ namespace Elvavex.BlazorAdmin.Tests
 
         void answer(string button) => modal.FindAll("button").First(it => it.TextContent.Trim() == button).Click();
 
-        // F1
         [Fact]
         public void TheAdminBarListsFormsAndPagesAndAddsAPage()
         {
@@ -118,7 +117,6 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.True(context.Services.GetRequiredService<IHostApplicationLifetime>().ApplicationStopping.IsCancellationRequested);
         }
 
-        // F2
         [Fact]
         public void AnAdminEditsABlockInPlaceAndItIsStored()
         {
@@ -187,7 +185,6 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.Throws<Exception>(() => front.CustomControl("Label", null));
         }
 
-        // F3
         IRenderedComponent<Bunit.Rendering.ContainerFragment> renderItems(params string[] titles)
         {
             var items = context.Services.GetRequiredService<Web.Services.DynamicPage.PageItemFactory>();
@@ -259,7 +256,6 @@ namespace Elvavex.BlazorAdmin.Tests
             Assert.Equal(expected, item.Parameters.GetValue<string>("Name"));
         }
 
-        // F4
         [Theory]
         [InlineData("item", "can-drop")]
         [InlineData("other", "no-drop")]

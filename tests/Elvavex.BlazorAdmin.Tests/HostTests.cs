@@ -7,7 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>A1-A4: the admin as the host serves it, signed in and out.</summary>
+    /// <summary>The admin as the host serves it, signed in and out.</summary>
     public class HostTests : IClassFixture<HostFactory>
     {
         readonly HostFactory host;

@@ -18,7 +18,7 @@ using Messages = Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Debug.Messages;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>S2-S4 and A7: the persistable lists with their dialogs, as the program joins them.</summary>
+    /// <summary>The persistable lists with their dialogs, as the program joins them.</summary>
     public class ListTests : IDisposable
     {
         readonly AdminTestContext context = new();
@@ -235,7 +235,7 @@ namespace Elvavex.BlazorAdmin.Tests
         public void Dispose() => context.Dispose();
     }
 
-    /// <summary>S3: the host's report previews, as HTML and as a PDF, for a system admin only.</summary>
+    /// <summary>The host's report previews, as HTML and as a PDF, for a system admin only.</summary>
     public class ReportPreviewHostTests : IClassFixture<HostFactory>
     {
         readonly HostFactory host;

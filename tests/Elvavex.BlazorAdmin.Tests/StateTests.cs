@@ -5,7 +5,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>M4: the two state stores with the admin's reducers, as the start registers them.</summary>
+    /// <summary>The two state stores with the admin's reducers, as the start registers them.</summary>
     public class StateTests : IDisposable
     {
         readonly AdminTestContext context = new();

@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Elvavex.BlazorAdmin.Tests
 {
-    /// <summary>S1: the users page with its dialog, as the program joins them.</summary>
+    /// <summary>The users page with its dialog, as the program joins them.</summary>
     public class UserTests : IDisposable
     {
         readonly AdminTestContext context = new();
