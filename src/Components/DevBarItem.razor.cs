@@ -77,7 +77,7 @@ namespace Elvavex.BlazorAdmin.Components
                         if (Item.IconClass != null)
                         {
                             linkBuilder.OpenComponent<Icon>(22);
-                            linkBuilder.AddComponentParameter(23, "Name", (object)Item.IconClass);
+                            linkBuilder.AddComponentParameter(23, "Name", Item.IconClass);
                             linkBuilder.CloseComponent();
                         }
                         linkBuilder.AddContent(24, Item.Title);

@@ -66,7 +66,7 @@ namespace Elvavex.BlazorAdmin.Components {
             __builder.AddAttribute(1, "class", "editable-form editable-form-" + typeof(TItem).Name.ToLower());
             // Readonly fields are dropped here. The query is deferred, so Count, FirstOrDefault
             // and each loop below call GetFields again.
-            var groups = ((IEditable)Editable).GetFields(EditableContext).Where(it => !it.Readonly).GroupBy(it => it.Group);
+            var groups = Editable.GetFields(EditableContext).Where(it => !it.Readonly).GroupBy(it => it.Group);
             // Fields with a null or empty Group are the ungrouped ones, shown under the fixed
             // "general" tab.
             var fields = groups.FirstOrDefault(it => string.IsNullOrEmpty(it.Key));

@@ -27,8 +27,8 @@ namespace Elvavex.BlazorAdmin.Components
             __builder.OpenElement(3, "div");
             __builder.AddAttribute(4, "class", "scroll-container");
             __builder.OpenComponent<Blazorise.Table>(5);
-            __builder.AddComponentParameter(6, "IsHoverable", (object)true);
-            __builder.AddComponentParameter(7, "IsNarrow", (object)true);
+            __builder.AddComponentParameter(6, "IsHoverable", true);
+            __builder.AddComponentParameter(7, "IsNarrow", true);
             __builder.AddAttribute(8, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
             {
                 __builder2.OpenComponent<Blazorise.TableHeader>(9);

@@ -34,9 +34,7 @@ namespace Elvavex.BlazorAdmin.Pages
                 {
                     content.OpenElement(7, "div");
                     content.AddMarkupContent(8, "\r\n            Environment type: ");
-                    // The cast to object lets GetType report the runtime type of the current
-                    // environment rather than a declared one.
-                    content.AddContent(9, ((object)Environment.Current).GetType().FullName);
+                    content.AddContent(9, Environment.Current.GetType().FullName);
                     content.AddMarkupContent(10, " <br>\r\n            BinDir: ");
                     content.AddContent(11, Environment.Current.BinDirectory);
                     content.AddMarkupContent(12, " <br>\r\n            Cms_Data dir: ");

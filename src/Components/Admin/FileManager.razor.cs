@@ -483,7 +483,7 @@ namespace Elvavex.BlazorAdmin.Components.Admin
 				builder.OpenElement(44, "div");
 				builder.AddAttribute(45, "class", "col-2 p-3");
 				builder.OpenComponent<TreeView<ManagedDir>>(46);
-				builder.AddComponentParameter(47, "Nodes", (IEnumerable<ManagedDir>)new ManagedDir[] { rootDir });
+				builder.AddComponentParameter(47, "Nodes", new ManagedDir[] { rootDir });
 				builder.AddComponentParameter(48, "GetChildNodes", new Func<ManagedDir, IEnumerable<ManagedDir>>(d => d.Dirs));
 				builder.AddComponentParameter(49, "HasChildNodes", new Func<ManagedDir, bool>(d => d.HasDirs));
 				builder.AddComponentParameter(50, "SelectedNode", currentDir);

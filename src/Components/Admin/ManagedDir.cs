@@ -27,7 +27,7 @@ namespace Elvavex.BlazorAdmin.Components.Admin
        lock(this)
        {
         if(dirs==null)
-         dirs=((DirectoryInfo) new DirectoryInfo(Path)).GetDirectories().Select(it=>new ManagedDir(this,it)).ToList();
+         dirs=new DirectoryInfo(Path).GetDirectories().Select(it=>new ManagedDir(this,it)).ToList();
         return dirs;
        }
      }
@@ -47,7 +47,7 @@ namespace Elvavex.BlazorAdmin.Components.Admin
        lock(this)
        {
         if(files==null)
-         files=((DirectoryInfo) new DirectoryInfo(Path)).GetFiles().Select(it=>new ManagedFile(this,it)).ToList();   
+         files=new DirectoryInfo(Path).GetFiles().Select(it=>new ManagedFile(this,it)).ToList();   
         return files;
       }
      }

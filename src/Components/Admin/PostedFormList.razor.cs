@@ -27,7 +27,7 @@ public class PostedFormList<T> : ComponentBase where T : FormPosted, new()
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<PersistableListPage<T>>(0);
-        builder.AddComponentParameter(1, "Config", (IModuleConfig)Config);
+        builder.AddComponentParameter(1, "Config", Config);
         // The fragment ignores its context and uses the captured page reference, which is assigned
         // when the child is created and so before the child renders this fragment.
         builder.AddAttribute(2, "Columns", (RenderFragment<IPersistableListPage>)(context => renderColumns));

@@ -489,7 +489,7 @@ namespace Elvavex.BlazorAdmin.Components.Editable
                         // This is reached only when renderType is None. The custom control then
                         // renders inside the standard label and help layout instead of replacing
                         // it.
-                        __builder2.AddContent(106, editableService.RenderCustomControl(Editable, Field, EditableContext, async e => await setValueAsync(Field, (e).Value)));
+                        __builder2.AddContent(106, editableService.RenderCustomControl(Editable, Field, EditableContext, async e => await setValueAsync(Field, e.Value)));
                         break;
                     default:
                         // Any EditFieldType without a case here shows a danger alert naming the

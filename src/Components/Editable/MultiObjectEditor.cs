@@ -90,7 +90,7 @@ namespace Elvavex.BlazorAdmin.Components.Editable
             // and getItems.
             options = GetControlParam<MultiObjectEditorOptions<TItem>>();
             itemFields = options.OnGetFields == null
-                    ? itemEditable.GetFields(itemsEditableContext) : options.OnGetFields(itemEditable); ;
+                    ? itemEditable.GetFields(itemsEditableContext) : options.OnGetFields(itemEditable);
 
             itemsEditableContext.ForCreate = true;
             itemCreateEditableOptions = itemEditable.GetOptions(itemsEditableContext);
@@ -114,7 +114,6 @@ namespace Elvavex.BlazorAdmin.Components.Editable
             if (options.OnNewItem != null)
                 item = options.OnNewItem(itemEditable, (TItem)item);
 
-            var newItem = (TItem)item;
             var context = new EditableContext(item, EditableContext.ModuleKey, true, EditableContext.GetAdminContext);
             // The item is saved only when b is true. The editor may hand back a different
             // instance, so Target is switched to it first. The target and grid are refreshed

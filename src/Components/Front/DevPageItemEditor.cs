@@ -35,7 +35,7 @@ namespace Elvavex.BlazorAdmin.Components.Front
             __builder.OpenElement(3, "div");
             __builder.AddAttribute(4, "class", "add-line-icon");
             __builder.AddAttribute(5, "title", "Přidat prvek stránky");
-            __builder.AddAttribute<MouseEventArgs>(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object) this, new Func<MouseEventArgs, Task>(async e => await this.addClick())));
+            __builder.AddAttribute<MouseEventArgs>(6, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e => await this.addClick()));
             __builder.AddContent(7, "+");
             __builder.CloseElement();
             __builder.CloseElement();
@@ -47,8 +47,8 @@ namespace Elvavex.BlazorAdmin.Components.Front
             if( PageItem != null && ItemService?.IsEditable(PageItem) == true)
             {
                 __builder.OpenComponent<Button>(11);
-                __builder.AddComponentParameter(12, "Class", (object) "edit-btn");
-                __builder.AddComponentParameter(13, "Clicked", (object) RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create((object) this, new Func<Task>(this.doEdit))));
+                __builder.AddComponentParameter(12, "Class", "edit-btn");
+                __builder.AddComponentParameter(13, "Clicked", RuntimeHelpers.TypeCheck<EventCallback>(EventCallback.Factory.Create(this, this.doEdit)));
                 __builder.AddAttribute(14, "ChildContent", (RenderFragment) (__builder2 => __builder2.AddMarkupContent(15, "<i class=\"material-icons\">edit</i>")));
                 __builder.CloseComponent();
             }
@@ -58,7 +58,7 @@ namespace Elvavex.BlazorAdmin.Components.Front
                 __builder.OpenElement(16, "div");
                 __builder.AddAttribute(17, "class", "remove-line-icon");
                 __builder.AddAttribute(18, "title", "Odebrat prvek stránky");
-                __builder.AddAttribute<MouseEventArgs>(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>((object) this, new Func<MouseEventArgs, Task>(async e => await this.removeClick())));
+                __builder.AddAttribute<MouseEventArgs>(19, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, async e => await this.removeClick()));
                 __builder.AddContent(20, "-");
                 __builder.CloseElement();
             }

@@ -22,8 +22,8 @@ namespace Elvavex.BlazorAdmin.Components.Front
         {
             __builder.OpenElement(0, "span");
             __builder.AddAttribute(1, "class", "drop-area " + dropClass + " " + (canDrop() ? "drop-available" : ""));
-            __builder.AddAttribute<DragEventArgs>(2, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, new Action<DragEventArgs>(dropEvent)));
-            __builder.AddAttribute<DragEventArgs>(3, "ondragenter", EventCallback.Factory.Create<DragEventArgs>(this, new Action(dragEnter)));
+            __builder.AddAttribute<DragEventArgs>(2, "ondrop", EventCallback.Factory.Create<DragEventArgs>(this, dropEvent));
+            __builder.AddAttribute<DragEventArgs>(3, "ondragenter", EventCallback.Factory.Create<DragEventArgs>(this, dragEnter));
             __builder.AddAttribute(4, "title", Title);
             // Browsers fire drop only where the default action of dragover is cancelled.
             __builder.AddAttribute(5, "ondragover", "event.preventDefault();");

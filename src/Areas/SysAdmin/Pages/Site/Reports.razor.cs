@@ -60,7 +60,7 @@ namespace Elvavex.BlazorAdmin.Areas.SysAdmin.Pages.Site
                     header.OpenComponent<CloseButton>(10);
                     // Closing only clears the HTML; the Visible binding then hides the modal on
                     // the next render.
-                    header.AddComponentParameter(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, new Action(() => previewHtml = null)));
+                    header.AddComponentParameter(11, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => previewHtml = null));
                     header.CloseComponent();
                 }));
                 content.CloseComponent();
