@@ -95,14 +95,14 @@ public class ModalBase : ComponentBase, IDisposable, Elvavex.Web.IModalImplement
         }
     }
 
-    public async Task ShowMessage(MessageLevel arg1, string arg2, string? arg3, int arg4)
+    public async Task ShowMessage(MessageLevel level, string text, string? detailInfo, int timeout)
     {
         ToastMessage toast = new()
         {
-            Level = arg1,
-            Text = arg2,
-            Detail = arg3,
-            Timeout = arg4,
+            Level = level,
+            Text = text,
+            Detail = detailInfo,
+            Timeout = timeout,
             Added = DateTime.Now,
         };
 

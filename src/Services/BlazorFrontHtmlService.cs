@@ -31,7 +31,7 @@ namespace Elvavex.BlazorAdmin.Services
                     if (parameters == null || String.IsNullOrEmpty((string)par["Name"]))
                         throw new Exception("For label parameter Name must be defined.");
 
-                    void render1(RenderTreeBuilder builder)
+                    void render(RenderTreeBuilder builder)
                     {
                         builder.OpenComponent<DevLabel>(1);
                         builder.AddAttribute(2, nameof(DevLabel.Name), (string)par["Name"]!);
@@ -41,7 +41,7 @@ namespace Elvavex.BlazorAdmin.Services
                             builder.AddAttribute(2, nameof(DevLabel.Value), (string)par["Value"]!);
                         builder.CloseComponent();
                     };
-                    return render1;
+                    return render;
 
             }
             return base.CustomControl(controlType, parameters);

@@ -316,9 +316,9 @@ namespace Elvavex.BlazorAdmin.Components.Admin
 						}
 						else if (managed is ManagedFile file)
 						{
-							var di = new FileInfo(file.Path);
-							var newPath = combineInRoot(di.Directory!.FullName, s);
-							di.MoveTo(newPath);
+							var fi = new FileInfo(file.Path);
+							var newPath = combineInRoot(fi.Directory!.FullName, s);
+							fi.MoveTo(newPath);
 
 							file.Path = newPath;
 							file.Name = s;

@@ -8,7 +8,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Elvavex.Web.Components.Admin;
 using Elvavex.Web.Services;
 using Elvavex.Web.Components;
-using Pega = Elvavex.Web.Models.Admin;
 using Elvavex.Web.Models;
 using Microsoft.AspNetCore.Components.Web;
 using Blazorise;
@@ -36,7 +35,7 @@ public class PersistableListPage<T> : ComponentBase, IPersistableListPage where 
     [Parameter] public string? SiteName { get; set; }
     [Parameter] public Func<IQueryable<T>,DbContext,IQueryable<T>>? CustomFilter { get; set; }
     [Parameter] public Func<T>? CreateDummy { get; set; }
-    [Parameter] public Pega.PageAdminOptions<T>? PageAdminOptions { get; set; }
+    [Parameter] public PageAdminOptions<T>? PageAdminOptions { get; set; }
     [Parameter] public bool AllowAdd { get; set; } = true;
     [Parameter] public bool AllowSearch { get; set; } = true;
     [Inject] protected IAdminService layoutService { get; set; }

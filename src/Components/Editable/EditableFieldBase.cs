@@ -137,9 +137,9 @@ namespace Elvavex.BlazorAdmin.Components.Editable
         /// </summary>
         private async Task<bool> validateAsync(EditableFieldInfo field, ValidatorEventArgs e) 
         {
-            var tasks = field.Validations.Select(it=>new ValidationResult(){Validation = it}).ToList();
+            var results = field.Validations.Select(it=>new ValidationResult(){Validation = it}).ToList();
 
-            foreach (var v in tasks)
+            foreach (var v in results)
             {
                 try
                 {
@@ -156,10 +156,10 @@ namespace Elvavex.BlazorAdmin.Components.Editable
                 }
             }
 
-            var result = tasks.Where(it => !it.Valid).Select(it=>it.Validation).ToList();
-            if (result.Count > 0)
+            var failed = results.Where(it => !it.Valid).Select(it=>it.Validation).ToList();
+            if (failed.Count > 0)
             {
-                e.ErrorText = result.Select(it => it.ErrorMessage).Join(", ");
+                e.ErrorText = failed.Select(it => it.ErrorMessage).Join(", ");
                 e.Status = ValidationStatus.Error;
                 return false;
             }

@@ -115,11 +115,11 @@ public class Enum : EditableContentComponentBase
     /// An item is checked only when all bits of its mask are set. With value 5, key 4 is checked
     /// but key 6 is not (5 &amp; 6 = 4). Key 0 is always checked.
     /// </summary>
-    private bool isChecked(int value)
+    private bool isChecked(int itemValue)
     {
-        int val = this.getValue<int>();
-        val = val & value;
-        return val == value;
+        int flags = this.getValue<int>();
+        flags = flags & itemValue;
+        return flags == itemValue;
     }
 
     /// <summary>
@@ -127,14 +127,14 @@ public class Enum : EditableContentComponentBase
     /// and 5 with 4 cleared gives 1. A multi-bit mask clears every one of its bits, which can
     /// uncheck other items that share them.
     /// </summary>
-    private async Task setFlag(bool value, int itemValue)
+    private async Task setFlag(bool selected, int itemValue)
     {
-        int val = this.getValue<int>();
-        if (value)
-            val = val | itemValue;
+        int flags = this.getValue<int>();
+        if (selected)
+            flags = flags | itemValue;
         else
-            val = val & ~itemValue;
+            flags = flags & ~itemValue;
 
-        await setValue(val);
+        await setValue(flags);
     }
 }

@@ -97,10 +97,10 @@ namespace Elvavex.BlazorAdmin.Components.Editable
             string itemValue = options.GetValue(item);
             return values.Contains(itemValue);
         }
-        protected async Task valueChanged(string item)
+        protected async Task valueChanged(string value)
         {
             // Reloads afterwards so the placeholder shows the text of the newly selected value.
-            await setValue(item);
+            await setValue(value);
             await refreshData();
         }
         protected async Task refreshData()

@@ -39,11 +39,11 @@ public class Translation : BlazoriseEditableContentComponentBase
         #region <Validation>
         __builder.OpenComponent<Validation>(1);
         __builder.AddComponentParameter(2, "Validator", new Action<ValidatorEventArgs>(OnBlazoriseValidation));
-        __builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(_ =>
+        __builder.AddAttribute(3, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(validationBuilder =>
         {
             #region <Addons>
-            _.OpenComponent<Addons>(4);
-            _.AddAttribute(5, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
+            validationBuilder.OpenComponent<Addons>(4);
+            validationBuilder.AddAttribute(5, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
             {
                 #region <Addon>
                 __builder2.OpenComponent<Addon>(6);
@@ -99,7 +99,7 @@ public class Translation : BlazoriseEditableContentComponentBase
                 __builder2.CloseComponent();
                 #endregion
             }));
-            _.CloseComponent();
+            validationBuilder.CloseComponent();
             #endregion
         }));
         __builder.CloseComponent();
@@ -121,15 +121,15 @@ public class Translation : BlazoriseEditableContentComponentBase
                 #region <Addons>
                 __builder.OpenComponent<Addons>(30);
                 __builder.AddComponentParameter(31, "Class", "mt-2");
-                __builder.AddAttribute(32, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(_ =>
+                __builder.AddAttribute(32, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(addonsBuilder =>
                 {
                     // A null value means this language has no translation yet. The field is then
                     // disabled and empty, and the copy button is shown instead.
                     var transl = translations.FirstOrDefault((it) => it.LanguageUUID == lang.UUID);
                     #region <Addon>
-                    _.OpenComponent<Addon>(33);
-                    _.AddComponentParameter(34, "AddonType", AddonType.Start);
-                    _.AddAttribute(35, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
+                    addonsBuilder.OpenComponent<Addon>(33);
+                    addonsBuilder.AddComponentParameter(34, "AddonType", AddonType.Start);
+                    addonsBuilder.AddAttribute(35, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
                     {
                         #region <AddonLabel>
                         __builder3.OpenComponent<AddonLabel>(36);
@@ -140,15 +140,15 @@ public class Translation : BlazoriseEditableContentComponentBase
                         __builder3.CloseComponent();
                         #endregion
                     }));
-                    _.CloseComponent();
+                    addonsBuilder.CloseComponent();
                     #endregion
 
-                    _.AddMarkupContent(39, "\r\n                ");
+                    addonsBuilder.AddMarkupContent(39, "\r\n                ");
 
                     #region <Addon>
-                    _.OpenComponent<Addon>(40);
-                    _.AddComponentParameter(41, "AddonType", AddonType.Body);
-                    _.AddAttribute(42, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
+                    addonsBuilder.OpenComponent<Addon>(40);
+                    addonsBuilder.AddComponentParameter(41, "AddonType", AddonType.Body);
+                    addonsBuilder.AddAttribute(42, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
                     {
                         #region <TextEdit>
                         __builder3.OpenComponent<TextEdit>(43);
@@ -160,15 +160,15 @@ public class Translation : BlazoriseEditableContentComponentBase
                         __builder3.CloseComponent();
                         #endregion
                     }));
-                    _.CloseComponent();
+                    addonsBuilder.CloseComponent();
                     #endregion
 
                     if (transl == null)
                     {
                         #region <Addon>
-                        _.OpenComponent<Addon>(47);
-                        _.AddComponentParameter(48, "AddonType", AddonType.End);
-                        _.AddAttribute(49, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
+                        addonsBuilder.OpenComponent<Addon>(47);
+                        addonsBuilder.AddComponentParameter(48, "AddonType", AddonType.End);
+                        addonsBuilder.AddAttribute(49, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)(__builder3 =>
                         {
                             __builder3.OpenComponent<Button>(50);
                             __builder3.AddComponentParameter(51, "Clicked", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, () => CopyDefaultText(lang.UUID)));
@@ -181,7 +181,7 @@ public class Translation : BlazoriseEditableContentComponentBase
                             }));
                             __builder3.CloseComponent();
                         }));
-                        _.CloseComponent();
+                        addonsBuilder.CloseComponent();
                         #endregion
                     }
                 }));
